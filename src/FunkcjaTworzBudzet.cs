@@ -1,0 +1,79 @@
+using System;
+using Soneta.Business;
+using Soneta.Zadania;
+using Soneta.Zadania.Budzetowanie;
+
+namespace talsaDex
+{
+    public class FunkcjaTworzBudzet
+    {
+        [Context]
+        public Context Context
+        {
+            get { return cx; }
+            set { cx = value; }
+        }
+
+        [Context]
+        public Projekt Projekt
+        {
+            get { return budzet; }
+            set { budzet = value; }
+        }
+
+        [Action("Twórz budżet",
+        Description = "Inicjuje budżet",
+        Priority = 1000,
+        Icon = ActionIcon.Highlight,
+        Mode = ActionMode.Progress | ActionMode.SingleSession | ActionMode.SingleObject,
+        Target = ActionTarget.ToolbarWithText)]
+        public void Funkcja()
+        {
+            // A project without a name is first given a default one in its own committed
+            // transaction, before the budget is created.
+            if (Projekt.Nazwa.Length == 0)
+            {
+                using (ITransaction ts = cx.Session.Logout(true))
+                {
+                    Projekt.Nazwa = "Nowy Projekt";
+                    ts.CommitUI();
+                }
+            }
+
+
+
+            BudzetProjektuUtworzWorker utw = new BudzetProjektuUtworzWorker();
+            ((BudzetProjektuAkcjeWorker)utw).Budzetowany = (Soneta.Core.IBudzetowany)Projekt;
+            utw.UtworzBudzetProjektu();
+
+            // Cost lines are copied only if creating the budget actually produced a base budget;
+            // plan values are not copied.
+            if (Projekt.BudzetPodstawowy != null)
+            {
+                BudzetProjektuKopiujPozycjeWorker krk = new BudzetProjektuKopiujPozycjeWorker(Context);
+                krk.Cel = (Soneta.Core.IBudzetowany)Projekt;
+                krk.Pars = new BudzetProjektuKopiujPozycjeWorker.Params(Context);
+                krk.Pars.KopiujWartosciPlanow = false;
+
+                ZadaniaModule zm = ZadaniaModule.GetInstance(Context.Session);
+                //PROJEKTY
+                krk.Pars.Zrodlo = (Soneta.Core.IBudzetowany)zm.Projekty[4]; //jakis inny budzet jako wzorzec
+
+
+                krk.KopiujPozycje();
+
+            }
+
+        }
+
+        /// <summary>
+        /// Shown only for projects that have no base budget yet.
+        /// </summary>
+        public static bool IsVisibleFunkcja(Projekt projekt)
+        {
+            return (projekt.BudzetPodstawowy ==null);
+        }
+        private Context cx;
+        private Projekt budzet;
+    }
+}

@@ -1,0 +1,77 @@
+using Soneta.Business;
+using System.Collections.Generic;
+using Soneta.Business.Db;
+using Soneta.NetUtils.Licencjonowanie;
+using Soneta.Handel;
+using Soneta.Types;
+using Soneta.Zadania;
+using Soneta.Business.UI;
+
+namespace talsaDex
+{
+    /// <summary>
+    /// List of trade documents of definition DEF_ROZ (machine settlements), filtered by RozParams
+    /// from the view context.
+    /// </summary>
+    internal class MaszynyAlvetixViewInfo : ViewInfo
+    {
+        public MaszynyAlvetixViewInfo()
+        {
+            this.ResourceName = @"MaszynyAlvetix";
+            this.InitContext += new ContextEventHandler(this.RozliczeniaAlvetixViewInfo_InitContext);
+            this.CreateView += new CreateViewEventHandler(this.RozliczeniaAlvetixViewInfo_CreateView);
+        }
+        private void RozliczeniaAlvetixViewInfo_InitContext(object sender, ContextEventArgs args)
+        {
+            // TryAdd keeps existing parameters, so filters persist across view rebuilds.
+            args.Context.TryAdd<RozParams>(() => new RozParams(args.Context));
+        }
+        private void RozliczeniaAlvetixViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        {
+            RozParams pars = (RozParams)args.Context[typeof(RozParams)];
+            if (pars == null) return;
+
+            args.View = ViewCreate(pars);
+            args.View.AllowNew = true;
+            args.View.AllowEdit = true;
+            args.View.AllowUpdate = true;
+        }
+        public static string DEF_ROZ = "MASZYNY";
+
+        /// <summary>
+        /// Each set filter narrows the list with AND; an empty period adds no date condition.
+        /// </summary>
+        public static Soneta.Business.View ViewCreate(RozParams pars)
+        {
+            RowCondition rowCondition = RowCondition.Empty;
+            RowCondition rowCondition1 = RowCondition.Empty;
+
+            HandelModule hd = HandelModule.GetInstance(pars.Context);
+            DefDokHandlowego defRoz = hd.DefDokHandlowych.WgSymbolu[DEF_ROZ];
+            View rozlicz = hd.DokHandlowe.WgDefinicja[defRoz].CreateView();
+
+
+            rozlicz.Condition = rozlicz.Condition & rowCondition1;
+
+            if (pars.Okres != FromTo.Empty)
+            {
+                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Contain("Data", pars.Okres);
+            }
+            if (pars.Projekt != null)
+            {
+                // The test is on pars.Projekt, but the value compared comes from pars.budzet, so
+                // both must be set together.
+                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokProjekt.ID", pars.budzet.ID);
+            }
+            if (pars.FazaProjektu != null)
+            {
+                // A budget-phase filter matches documents whose DokPozycjaBudżetu feature holds
+                // that item's ID.
+                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokPozycjaBudżetu.ID", pars.FazaProjektu.ID);
+            }
+
+            rozlicz.NewRows = new NewRowAttribute[] { new MyNewRozliczeniaAlvetixAttribute("Rozliczenie", DEF_ROZ) };
+            return rozlicz;
+        }
+    }
+}

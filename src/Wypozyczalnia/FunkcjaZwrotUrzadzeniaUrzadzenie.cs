@@ -1,0 +1,61 @@
+using System;
+using Soneta.Types;
+using Soneta.Business;
+using Soneta.Core;
+using Soneta.Zadania;
+
+namespace talsaDex.Wypozyczalnia
+{
+	/// <summary>
+	/// Row action on a device that returns it through its current loan.
+	/// </summary>
+	public class FunkcjaZwrotUrzadzeniaUrzadzenie
+	{
+		[ContextAttribute]
+		public Urzadzenie Urzadzenie
+		{
+			get;
+			set;
+		}
+		[ContextAttribute]
+		public FunkcjaZwrotUrzadzenia.ZwrotUrzadzeniaParms Parms
+		{
+			get;
+			set;
+		}
+
+
+		[Action("Zwrot", Mode = ActionMode.SingleSession, Target = ActionTarget.Row,    Icon = ActionIcon.ACCEPT)]
+		public void Zwroc()
+		{
+			// Any error during the return is swallowed, so the action then does nothing.
+			try
+			{
+				UrzadzenieWypWorker wypzycz = new UrzadzenieWypWorker();
+				wypzycz.Urzadzenie = Urzadzenie;
+				var uu = wypzycz.AktualneWypUU;
+				if (uu != null)
+				{
+					FunkcjaZwrotUrzadzenia zwrotUrzadzenia = new FunkcjaZwrotUrzadzenia();
+					zwrotUrzadzenia.Parms = Parms;
+					zwrotUrzadzenia.UrzadzenieUzyte = uu;
+					zwrotUrzadzenia.Zwroc();
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// The action is shown only when the device has exactly one current loan.
+		/// </summary>
+		static public bool IsVisibleZwroc(Urzadzenie Urzadzenie)
+		{
+			UrzadzenieWypWorker wypzycz = new UrzadzenieWypWorker();
+			wypzycz.Urzadzenie = Urzadzenie;
+			return wypzycz.AktualneWypozyczenia.Count == 1;
+		}
+	}
+
+}
