@@ -6,6 +6,7 @@ using Soneta.Types;
 using Soneta.Handel;
 using Soneta.Business.App;
 
+[assembly: Worker(typeof(talsaDex.BudzetAlvetixWorker), typeof(Projekt))]
 namespace talsaDex
 {
     /// <summary>

@@ -5,7 +5,6 @@ using Soneta.CRM;
 using Soneta.Types;
 using Soneta.License;
 using Soneta.Kalend;
-using Soneta.Tools;
 using Soneta.Zadania;
 using Soneta.Praca;
 using Soneta.Magazyny;
@@ -21,6 +20,10 @@ using Soneta.Handel.Ksiegowania;
 using Soneta.Handel;
 using Soneta.Business.Db;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaUstawUzytkownikaPrzylacza), typeof(Projekt))]
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajAdnotacjeProjekt), typeof(Projekt))]
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPracProjekt), typeof(Projekt))]
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPrac2), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaUstawUzytkownikaPrzylacza

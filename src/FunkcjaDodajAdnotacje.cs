@@ -3,8 +3,9 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Soneta.Types;
 using Soneta.Business.UI;
-using Soneta.Zadania.ZadaniaModule;
+using static Soneta.Zadania.ZadaniaModule;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajAdnotacje), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaDodajAdnotacje

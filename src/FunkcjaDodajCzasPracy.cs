@@ -5,8 +5,8 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 using Soneta.Types;
-using Soneta.Tools;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajCzasPracy), typeof(Zadanie))]
 namespace talsaDex
 {
     public class CPParms : ContextBase
@@ -152,7 +152,7 @@ namespace talsaDex
 
              if (Budzet != null)
              {
-                 foreach (PozycjaBudzProj pz in ((BudzetProjektuRow)Budzet).PozycjeBudzProj)
+                 foreach (PozycjaBudzProj pz in ((ZadaniaModule.BudzetProjektuRow)Budzet).PozycjeBudzProj)
                  {
                      // For "dojazd" only lines whose symbol contains "DOJAZD" are listed; for any
                      // other day type only those starting with "ROBOCIZNA".

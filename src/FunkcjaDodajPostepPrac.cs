@@ -4,6 +4,7 @@ using Soneta.Types;
 using Soneta.Zadania;
 using Soneta.Business.Db;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPrac), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaDodajPostepPrac
@@ -23,6 +24,9 @@ namespace talsaDex
             get { return zadanie; }
             set { zadanie = value; }
         }
+        [Action("Dodaj PP",
+            Target = ActionTarget.ToolbarWithText,
+            Mode = ActionMode.SingleSession)]
         public Zadanie Funkcja()
         {
             // This first instance is replaced inside the transaction, so only the second one is

@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Zadania.Budzetowanie;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPozycjeKosztowe), typeof(PozycjaBudzProj))]
 namespace talsaDex
 {
     public class FunkcjaDodajPozycjeKosztowe

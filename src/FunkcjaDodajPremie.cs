@@ -2,6 +2,7 @@ using System;
 using Soneta.Business;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPremie), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaDodajPremie

@@ -6,9 +6,9 @@ using Soneta.Handel;
 using Soneta.Zadania;
 using Soneta.Towary;
 using Soneta.Types;
-using Soneta.Tools;
 using System.Data;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaImportMaszyn), typeof(DokumentHandlowy))]
 namespace talsaDex
 {
     public class FunkcjaImportMaszyn

@@ -6,6 +6,7 @@ using Soneta.Core;
 using Soneta.Business.Db;
 using Soneta.CRM;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaKopiujOpis), typeof(DokumentHandlowy))]
 namespace talsaDex
 {
     public class FunkcjaKopiujOpis

@@ -13,6 +13,7 @@ using Soneta.Produkcja;
 using Soneta.Handel.RelacjeDokumentow.Api;
 using static  Soneta.Produkcja.DokumentDocelowyWorkers.WybieraniePozycjiTechnologiiWorker;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaKopiujPozycjeBudzetu), typeof(PozycjaBudzProj))]
 namespace talsaDex
 {
 public class FunkcjaKopiujPozycjeBudzetu

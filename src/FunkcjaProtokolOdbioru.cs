@@ -11,6 +11,7 @@ using Soneta.Zadania.Budzetowanie;
 using Soneta.Ksiega;
 using Soneta.Core;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaProtokolOdbioru), typeof(PozycjaBudzProj))]
 namespace talsaDex
 {
     /// <summary>

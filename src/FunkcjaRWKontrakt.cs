@@ -13,6 +13,7 @@ using Soneta.Towary;
 using System.Diagnostics;
 
 
+[assembly: Worker(typeof(talsaDex.FunkcjaRWKontrakt), typeof(DokumentHandlowy))]
 namespace talsaDex
 {
     public class FunkcjaRWKontrakt

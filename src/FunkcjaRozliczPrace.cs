@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.Core;
 using Soneta.Types;
-using Soneta.Tools;
 using Soneta.Business.Db;
 using Soneta.Handel;
 using Soneta.Magazyny;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaRozliczPrace), typeof(Zadanie))]
 namespace talsaDex
 {
 

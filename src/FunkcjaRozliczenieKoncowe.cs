@@ -14,6 +14,7 @@ using System.Diagnostics;
 using Soneta.Core;
 
 
+[assembly: Worker(typeof(talsaDex.FunkcjaRozliczenieKoncowe), typeof(DokumentHandlowy))]
 namespace talsaDex
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaTworzBudzet), typeof(Projekt))]
 namespace talsaDex
 {
     public class FunkcjaTworzBudzet

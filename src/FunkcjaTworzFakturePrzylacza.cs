@@ -7,6 +7,7 @@ using Soneta.Business.Db;
 using Soneta.Towary;
 using Soneta.Core;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaTworzFakturePrzylacza), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaTworzFakturePrzylacza
@@ -28,6 +29,9 @@ namespace talsaDex
             set { zadanie = value; }
         }
 
+        [Action("Twórz fakturę przyłącza",
+            Description = "Twórz fakturę FK ze zlecenia przyłącza", Priority = 1000,
+            Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText, Icon = ActionIcon.Create)]
         public DokumentHandlowy Funkcja()
         {
            DokumentHandlowy dok = null;

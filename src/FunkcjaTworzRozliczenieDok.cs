@@ -1,10 +1,10 @@
 using System;
 using Soneta.Zadania;
 using Soneta.Business;
-using Soneta.Tools;
 using Soneta.Business.UI;
 using Soneta.Types;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaTworzRozliczenieDok), typeof(Soneta.Handel.DokumentHandlowy))]
 namespace talsaDex
 {
     public class FunkcjaTworzRozliczenieDok

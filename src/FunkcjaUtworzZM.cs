@@ -4,6 +4,7 @@ using Soneta.Zadania.Budzetowanie;
 using Soneta.Handel;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaUtworzZM), typeof(PozycjaBudzProj))]
 namespace talsaDex
 {
     public class FunkcjaUtworzZM

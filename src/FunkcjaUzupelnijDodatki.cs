@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Types;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaUzupelnijDodatki), typeof(Zadanie))]
 namespace talsaDex
 {
     public class DodatkiParms: ContextBase

@@ -8,6 +8,7 @@ using Soneta.CRM;
 using Soneta.Handel;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.FunkcjaWyslijDokMail), typeof(WiadomoscEmail))]
 namespace talsaDex
 {
     public class FunkcjaWyslijDokMail

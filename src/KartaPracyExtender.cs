@@ -7,6 +7,7 @@ using Soneta.Handel;
 using Soneta.Business;
 using Soneta.Business.App;
 
+[assembly: Worker(typeof(talsaDex.KartaPracyExtender), typeof(Zadanie))]
 namespace talsaDex
 {
     /// <summary>

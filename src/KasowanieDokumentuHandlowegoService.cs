@@ -5,6 +5,7 @@ using Soneta.CRM;
 using Soneta.Zadania;
 
 
+[assembly: Service(typeof(IKasowanieDokumentuHandlowego), typeof(talsaDex.KasowanieDokumentuHandlowegoService))]
 namespace talsaDex
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Soneta.Types;
 
+[assembly: FolderView(typeof(talsaDex.KontraktyViewInfo))]
 namespace talsaDex
 {
     /// <summary>

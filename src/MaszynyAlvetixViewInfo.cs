@@ -7,6 +7,7 @@ using Soneta.Types;
 using Soneta.Zadania;
 using Soneta.Business.UI;
 
+[assembly: FolderView(typeof(talsaDex.MaszynyAlvetixViewInfo))]
 namespace talsaDex
 {
     /// <summary>

@@ -4,7 +4,6 @@ using Soneta.Business.App;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 using Soneta.Business.UI;
-using Soneta.Tools;
 using Soneta.Types;
 using Soneta.Business.Db;
 using Soneta.CRM;

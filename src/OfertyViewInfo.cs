@@ -6,6 +6,7 @@ using Soneta.Zadania;
 using System;
 using Soneta.CRM;
 
+[assembly: FolderView(typeof(talsaDex.OfertyViewInfo))]
 namespace talsaDex
 {
   /// <summary>

@@ -12,6 +12,7 @@ using Soneta.Ksiega;
 using Soneta.Towary;
 using Soneta.Magazyny;
 
+[assembly: Worker(typeof(talsaDex.PozycjaBudzProjTalsaDexender), typeof(PozycjaBudzProj))]
 namespace talsaDex
 {
     /// <summary>

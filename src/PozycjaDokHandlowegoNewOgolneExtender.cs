@@ -5,6 +5,7 @@ using Soneta.Handel;
 using Soneta.Core;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.PozycjaDokHandlowegoNewOgolneExtender), typeof(PozycjaDokHandlowego))]
 namespace talsaDex
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Soneta.Types;
 using Soneta.Ksiega;
 using Soneta.Towary;
 
+[assembly: Worker(typeof(talsaDex.PozycjaProtokuluExtender), typeof(PozycjaDokHandlowego))]
 namespace talsaDex
 {
     /// <summary>

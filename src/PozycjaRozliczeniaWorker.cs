@@ -7,6 +7,7 @@ using Soneta.Handel;
 using Soneta.Types;
 using Soneta.Handel.Najmy;
 
+[assembly: Worker(typeof(talsaDex.PozycjaRozliczeniaWorker), typeof(PozycjaDokHandlowego))]
 namespace talsaDex
 {
     /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.CRM;
 
+[assembly: FolderView(typeof(talsaDex.PremieCRMViewInfo))]
 namespace talsaDex
 {
     /// <summary>

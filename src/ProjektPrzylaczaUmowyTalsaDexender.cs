@@ -3,6 +3,7 @@ using Soneta.Zadania;
 using System.Collections.Generic;
 
 
+[assembly: Worker(typeof(talsaDex.ProjektPrzylaczaUmowyTalsaDexender), typeof(Projekt))]
 namespace talsaDex
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Soneta.NetUtils.Licencjonowanie;
 using Soneta.Core;
 using Soneta.CRM;
 
+[assembly: FolderView(typeof(talsaDex.PrzylaczaZleceniaCRMViewInfo))]
 namespace talsaDex
 {
     /// <summary>

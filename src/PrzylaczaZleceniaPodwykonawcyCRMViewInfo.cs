@@ -6,6 +6,7 @@ using Soneta.Types;
 using Soneta.CRM;
 
 
+[assembly: FolderView(typeof(talsaDex.PrzylaczaZleceniaPodwykonawcyCRMViewInfo))]
 namespace talsaDex
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 
 
+[assembly: FolderView(typeof(talsaDex.RozliczeniaAlvetixViewInfo))]
 namespace talsaDex
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Soneta.Types;
 
 
 
+[assembly: Worker(typeof(talsaDex.FunkcjaUstawDateTransmisji), typeof(Przelew))]
 namespace talsaDex
 {
     public class DataTransParms : ContextBase

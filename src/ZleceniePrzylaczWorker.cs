@@ -9,6 +9,7 @@ using System.Diagnostics;
 using Soneta.Business.UI;
 
 
+[assembly: Worker(typeof(talsaDex.ZleceniePrzylaczWorker), typeof(Zadanie))]
 namespace talsaDex
 {
     /// <summary>

@@ -7,10 +7,10 @@ using Soneta.Handel;
 using Soneta.Ksiega;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
-using Soneta.Tools;
 using Soneta.Kadry;
 using Console = System.Diagnostics.Trace;
 
+[assembly: Service(typeof(IZmianaDokumentuHandlowego), typeof(talsaDex.ZmianaDokumentuService))]
 namespace talsaDex
 {
 	public class ZmianaDokumentuService : IZmianaDokumentuHandlowego

@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Console = System.Diagnostics.Trace;
 
+[assembly: Service(typeof(ISessionListener), typeof(talsaDex.ZmianaSesjiService))]
 namespace talsaDex
 {
 	/// <summary>

@@ -16,6 +16,7 @@ using Soneta.Types;
 using Soneta.Business;
 using Soneta.Business.App;
 
+[assembly: FolderView(typeof(talsaDex.DziennikWychodzacyViewInfo))]
 namespace talsaDex
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Soneta.Zadania.Budzetowanie;
 using Soneta.Towary;
 using Soneta.Types;
 
+[assembly: Worker(typeof(talsaDex.AlvetixPozycjaExtender), typeof(PozycjaDokHandlowego))]
 namespace talsaDex
 {
     /// <summary>

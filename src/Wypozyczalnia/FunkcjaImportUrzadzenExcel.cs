@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.Handel;
-using Soneta.Tools;
 using Soneta.Types;
 using Soneta.Business.Db;
 using Soneta.Zadania;
@@ -10,6 +9,7 @@ using System.IO;
 
 
 using OfficeOpenXml;
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.FunkcjaImportUrzadzenExcel), typeof(Urzadzenie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Soneta.Types;
-using Soneta.Tools;
 using System.IO;
 using Soneta.Business;
 using Soneta.Core;
@@ -9,6 +8,7 @@ using OfficeOpenXml;
 using Soneta.Zadania;
 using Soneta.Kadry;
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.FunkcjaImportWypozyczenExcel), typeof(Zadanie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

@@ -6,10 +6,10 @@ using Soneta.Types;
 using Soneta.Core;
 using Soneta.Business;
 using Soneta.Business.Db;
-using Soneta.Tools;
 using Soneta.CRM;
 
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.FunkcjaZwrotUrzadzenia), typeof(UrzadzenieUzyte))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

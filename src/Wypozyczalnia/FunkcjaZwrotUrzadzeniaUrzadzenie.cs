@@ -4,6 +4,7 @@ using Soneta.Business;
 using Soneta.Core;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.FunkcjaZwrotUrzadzeniaUrzadzenie), typeof(Urzadzenie))]
 namespace talsaDex.Wypozyczalnia
 {
 	/// <summary>

@@ -5,10 +5,10 @@ using Soneta.Types;
 using Soneta.Core;
 using Soneta.Business;
 using Soneta.Business.Db;
-using Soneta.Tools;
 using Soneta.CRM;
 
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.FunkcjaZwrotUrzadzeniaZad), typeof(Zadanie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

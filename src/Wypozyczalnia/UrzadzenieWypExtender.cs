@@ -1,9 +1,9 @@
 using Soneta.Zadania;
 using Soneta.Business;
-using Soneta.Tools;
 using Soneta.Types;
 using Soneta.Business.Db;
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.UrzadzenieWypExtender), typeof(Urzadzenie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Soneta.Business;
 using Soneta.Types;
 using Soneta.Zadania;
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.UrzadzenieWypWorker), typeof(Urzadzenie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

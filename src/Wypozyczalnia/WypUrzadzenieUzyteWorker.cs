@@ -2,9 +2,9 @@ using System;
 using Soneta.Zadania;
 using Soneta.Business;
 using Soneta.Business.Db;
-using Soneta.Tools;
 using Soneta.Types;
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.WypUrzadzenieUzyteWorker), typeof(UrzadzenieUzyte))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

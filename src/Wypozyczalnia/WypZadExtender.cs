@@ -5,6 +5,7 @@ using Soneta.Business;
 using Soneta.Types;
 
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.WypZadExtender), typeof(Zadanie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Soneta.Types;
 
 
 
+[assembly: Worker(typeof(talsaDex.Wypozyczalnia.WypZadWorker), typeof(Zadanie))]
 namespace talsaDex.Wypozyczalnia
 {
     /// <summary>

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Soneta.Business;
+using Soneta.Business.App;
+
+namespace talsaDex.Tests
+{
+    /// <summary>The host's path for a test: the add-on loaded, example/dane.xml opened, actions run by caption.</summary>
+    public class Baza
+    {
+        public readonly Login Login;
+        public readonly Session Session;
+
+        public Baza()
+        {
+            Host.Load(typeof(Tools).Assembly);
+            Login = Database.Open("dane.xml");
+            Session = Login.CreateSession(false, false);
+        }
+
+        public T Row<T>(int id) where T : Row => (T)Login.Database.Find(typeof(T), id);
+
+        public IEnumerable<T> Rows<T>() where T : Row => Login.Database.RowsOf(typeof(T)).Cast<T>();
+
+        /// <summary>The action with that caption on the row (or, for a type, on its list), parameters set in order.</summary>
+        public ActionCall Akcja(object row, string caption, params (string, string)[] pars)
+        {
+            var cx = new Context(Session);
+            var type = row as Type ?? row.GetType();
+            cx.Set(row is Type ? Array.CreateInstance(type, 0) : row);
+            var call = new ActionCall(cx, type, caption);
+            foreach (var (name, value) in pars) call.Set(name, value);
+            return call;
+        }
+
+        public object Uruchom(object row, string caption, params (string, string)[] pars) => Akcja(row, caption, pars).Invoke();
+    }
+}
