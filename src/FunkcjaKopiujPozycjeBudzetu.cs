@@ -6,7 +6,6 @@ using Soneta.Business.Db;
 using Soneta.CRM;
 using Soneta.Core;
 using Soneta.Kasa;
-using Soneta.KadryPlace;
 using System;
 using Soneta.Produkcja.DokumentDocelowyWorkers;
 using Soneta.Produkcja;

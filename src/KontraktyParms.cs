@@ -8,8 +8,6 @@ using Soneta.Business.App;
 using Soneta.Ksiega;
 using Soneta.Handel;
 using Soneta.Zadania.Budzetowanie;
-using Soneta.KadryPlace;
-using Soneta.KadryPlace.Module;
 
 
 namespace talsaDex

@@ -1,7 +1,6 @@
 using Soneta.Business;
 using System.Collections.Generic;
 using Soneta.Business.Db;
-using Soneta.NetUtils.Licencjonowanie;
 using Soneta.Handel;
 using Soneta.Types;
 using Soneta.Zadania;

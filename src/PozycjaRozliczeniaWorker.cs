@@ -5,7 +5,6 @@ using Soneta.Business;
 using Soneta.Zadania;
 using Soneta.Handel;
 using Soneta.Types;
-using Soneta.Handel.Najmy;
 
 [assembly: Worker(typeof(talsaDex.PozycjaRozliczeniaWorker), typeof(PozycjaDokHandlowego))]
 namespace talsaDex

@@ -7,7 +7,6 @@ using Soneta.Ksiega;
 using Soneta.Types;
 using Soneta.Business.UI;
 using Soneta.Business.Db;
-using Soneta.NetUtils.Licencjonowanie;
 using Soneta.Core;
 using Soneta.CRM;
 

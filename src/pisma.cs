@@ -10,7 +10,6 @@ using Soneta.Zadania.Budzetowanie;
 
 
 using Soneta.Towary;
-using Soneta.Zadania.Rozliczenia;
 using Soneta.Types;
 
 using Soneta.Business;

@@ -22,7 +22,6 @@ namespace Soneta.Business
         public RowState State { get; internal set; } = RowState.Detached;
         public RowStatus Status => State == RowState.Added ? RowStatus.Added : State == RowState.Deleted ? RowStatus.Deleted : RowStatus.Normal;
         public Features Features => features ??= new Features(this);
-        public Db.AttachmentSet Attachments => new Db.AttachmentSet(this);
 
         /// <summary>Deletes the row through its session, which calls the registered services first.</summary>
         public virtual void Delete() => Session.DeleteRow(this);
