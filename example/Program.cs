@@ -68,7 +68,9 @@ static class Program
                 cx.Set(row);
                 foreach (var w in Host.WorkersFor(row.GetType()))
                 {
-                    var worker = Host.CreateWorker(w, cx);
+                    object worker;
+                    try { worker = Host.CreateWorker(w, cx); }
+                    catch (Exception e) { Console.WriteLine("  [" + w.Name + "] (" + (e.InnerException ?? e).Message + ")"); continue; }
                     Console.WriteLine("  [" + w.Name + "]");
                     foreach (var p in w.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0))
                         Console.WriteLine("    " + p.Name + " = " + Show(() => p.GetValue(worker)));
