@@ -168,7 +168,6 @@ namespace talsaDex.Wypozyczalnia
                             zad.Nazwa = name2;
                             zad.Prowadzacy = op;
                             zad.DataOd = DoWDate;
-                            if( EndDate != Date.Empty ) zad.DataDo = EndDate;
                             if(pracownik != null )
                                 zad.Features["WypPracownik"] = pracownik;
 
@@ -177,6 +176,7 @@ namespace talsaDex.Wypozyczalnia
                             extender.Wyp = zad;
                             extender.Urzadzenie = urzadzenie;
                             extender.Ilosc = ilosc;
+                            if( EndDate != Date.Empty ) zad.DataDo = EndDate;
                             zad.Features["WypNrKartoteki"] = nrK;
                             // For example, "Hall A" and "Jan Nowak" give "Hall AJan Nowak", with
                             // no separator.

@@ -122,7 +122,7 @@ namespace talsaDex.Wypozyczalnia
             }
         }
 
-        public static bool IsVisibleZwrot(UrzadzenieUzyte uu)
+        public static bool IsVisibleZwroc(UrzadzenieUzyte uu)
         {
             return uu.StanZadania.Aktywny;
         }

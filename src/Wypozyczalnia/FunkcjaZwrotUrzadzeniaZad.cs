@@ -49,7 +49,7 @@ namespace talsaDex.Wypozyczalnia
 
         }
 
-        public static bool IsVisibleZwrot(Zadanie zad)
+        public static bool IsVisibleZwroc(Zadanie zad)
         {
             return zad.Aktywny;
         }

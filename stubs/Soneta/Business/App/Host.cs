@@ -66,10 +66,10 @@ namespace Soneta.Business.App
             return null;
         }
 
-        /// <summary>A worker with its [Context] properties filled.</summary>
+        /// <summary>A worker (made with its (Context) constructor if it has one) with its [Context] properties filled.</summary>
         public static object CreateWorker(Type type, Context cx)
         {
-            var worker = Activator.CreateInstance(type, true);
+            var worker = type.GetConstructor(new[] { typeof(Context) }) != null ? Activator.CreateInstance(type, cx) : Activator.CreateInstance(type, true);
             foreach (var p in type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
                 if (p.GetCustomAttribute<ContextAttribute>() != null && p.CanWrite)
                 {
