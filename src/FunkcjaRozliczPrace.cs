@@ -412,8 +412,8 @@ namespace talsaDex
                     t.CommitUI();
                 }
             }
-
-
+            foreach (Zadanie zad in processedZad)
+                DodajDokumentDoZadania(zad, Dokument);
         }
 
         private class StawkaRozGodzin

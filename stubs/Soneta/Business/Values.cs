@@ -32,6 +32,7 @@ namespace Soneta.Business
         {
             if (type == typeof(string)) return "";
             if (type == typeof(Date)) return Date.Empty;
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsValueType) return Activator.CreateInstance(type);
             return null;
         }
