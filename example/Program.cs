@@ -23,6 +23,8 @@ static class Program
         // Paths are taken from where the host was started; EPPlus reads appsettings.json from the working directory.
         args = args.Select(a => File.Exists(a) ? Path.GetFullPath(a) : a.Contains('=') && File.Exists(a.Split('=', 2)[1]) ? a.Split('=', 2)[0] + "=" + Path.GetFullPath(a.Split('=', 2)[1]) : a).ToArray();
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        // The add-on's trace goes to the error stream, as the host's trace window.
+        System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener(true));
         Host.Load(typeof(talsaDex.Tools).Assembly);
         login = Database.Open(args[0]);
         var command = new List<string>();
@@ -106,10 +108,15 @@ static class Program
         catch (Exception e) { return "(" + (e.InnerException ?? e).Message + ")"; }
         if (v is Row r) return Short(r);
         if (v is string || v == null || !(v is IEnumerable e2)) return Values.Format(v);
-        return "[" + string.Join(", ", e2.Cast<object>().Select(x => x is Row xr ? Short(xr) : Values.Format(x))) + "]";
+        return "[" + string.Join(", ", e2.Cast<object>().Select(x => x is Row xr ? Short(xr) : x != null && Values.Format(x) == x.GetType().ToString()
+            ? "{" + string.Join(", ", x.GetType().GetProperties().Select(p => p.Name + "=" + Show(() => p.GetValue(x)))) + "}" : Values.Format(x))) + "]";
     }
 
-    static string Short(Row r) => r.GetType().Name + " " + r.ID + " " + r;
+    static string Short(Row r)
+    {
+        string id = r.GetType().Name + " " + r.ID, s = r.ToString();
+        return s == id ? id : id + " " + s;
+    }
 
     /// <summary>A row with its fields, features and child rows; a message by its text; anything else as it prints.</summary>
     static void Print(object o, string prefix)

@@ -24,11 +24,15 @@ namespace talsaDex.Tests
         public IEnumerable<T> Rows<T>() where T : Row => Login.Database.RowsOf(typeof(T)).Cast<T>();
 
         /// <summary>The action with that caption on the row (or, for a type, on its list), parameters set in order.</summary>
-        public ActionCall Akcja(object row, string caption, params (string, string)[] pars)
+        public ActionCall Akcja(object row, string caption, params (string, string)[] pars) => Akcja(row, caption, new Row[0], pars);
+
+        /// <summary>The same with more rows in the Context (e.g. the document an e-mail is written from).</summary>
+        public ActionCall Akcja(object row, string caption, Row[] kontekst, params (string, string)[] pars)
         {
             var cx = new Context(Session);
             var type = row as Type ?? row.GetType();
             cx.Set(row is Type ? Array.CreateInstance(type, 0) : row);
+            foreach (var r in kontekst) cx.Set(r);
             var call = new ActionCall(cx, type, caption);
             foreach (var (name, value) in pars) call.Set(name, value);
             return call;

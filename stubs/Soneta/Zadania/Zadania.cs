@@ -130,5 +130,7 @@ namespace Soneta.Zadania
 
         /// <summary>The trade document among the task's CRM documents, the default one first.</summary>
         public DokumentHandlowy DokHanHan => DokumentyCRM.OrderByDescending(d => d.Domyslny).Select(d => d.Dokument).OfType<DokumentHandlowy>().FirstOrDefault();
+
+        public override string ToString() => Nazwa ?? base.ToString();
     }
 }
