@@ -24,7 +24,6 @@ namespace Soneta.Business.App
             CurrentDate = currentDate;
         }
         public Database Database { get; }
-        /// <summary>The logged-in operator; set to log the same login in as another operator (its rows and sessions stay).</summary>
         public Operator Operator { get; set; }
         public Date CurrentDate { get; }
         public Session CreateSession(bool readOnly, bool config) => new Session(this, readOnly);
