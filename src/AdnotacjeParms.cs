@@ -72,13 +72,5 @@ namespace talsaDex
             get { return stanZlecenia; }
             set { stanZlecenia = value; OnChanged(EventArgs.Empty); }
         }
-
-        /// <summary>
-        /// Offers only the states of the order's own definition.
-        /// </summary>
-        public object GetListStanZlecenia()
-        {
-            return ZadaniaModule.GetInstance(this).StanyZadania.WgDefinicja[z.Definicja];
-        }
     }
 }
