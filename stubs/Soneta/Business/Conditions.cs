@@ -17,7 +17,6 @@ namespace Soneta.Business
             if (b == null || b is EmptyCondition) return a;
             return new And(a, b);
         }
-        public static RowCondition operator |(RowCondition a, RowCondition b) => new Or(a, b);
 
         class EmptyCondition : RowCondition { public override bool Match(Row row) => true; }
 

@@ -16,7 +16,6 @@ namespace Soneta.Business
         public Login Login => Session.Login;
 
         public void Set(object value) { if (value != null) items[value.GetType()] = value; }
-        public void Remove(Type type) => items.Remove(type);
         public IEnumerable<object> Items => items.Values.ToList();
 
         public object this[Type type]
@@ -89,9 +88,7 @@ namespace Soneta.Business
     /// <summary>How a list offers a new row: it prepares the context for it.</summary>
     public class NewRowAttribute : Attribute
     {
-        public NewRowAttribute(string name, Type rowType) { Name = name; RowType = rowType; }
-        public string Name { get; }
-        public Type RowType { get; }
+        public NewRowAttribute(string name, Type rowType) { }
         public bool Default { get; set; }
         public virtual void InitContext(Context context) { }
     }
@@ -101,25 +98,23 @@ namespace Soneta.Business
 
     public class CaptionAttribute : Attribute
     {
-        public CaptionAttribute(string caption) { Caption = caption; }
-        public string Caption { get; }
+        public CaptionAttribute(string caption) { }
     }
 
     public class PriorityAttribute : Attribute
     {
-        public PriorityAttribute(int priority) { Priority = priority; }
-        public int Priority { get; }
+        public PriorityAttribute(int priority) { }
     }
 
     public class RequiredAttribute : Attribute { }
 
-    public enum ActionIcon { Default, ACCEPT, Accept, Add, AppLink, Clock, Clock2, Coins, Configuration, Create, Find, Highlight, Money, Ok, Ok6, Open, REVERSE, Square, Undo, XLS }
+    public enum ActionIcon { Default, ACCEPT, Accept, Add, AppLink, Clock2, Coins, Configuration, Create, Find, Highlight, Money, Ok, Ok6, Open, REVERSE, Square, Undo, XLS }
 
     [Flags]
-    public enum ActionMode { None = 0, ReadOnlySession = 1, Menu = 2, Row = 4, Progress = 8, SingleObject = 16, SingleRecord = 32, SingleSession = 64 }
+    public enum ActionMode { ReadOnlySession = 1, Menu = 2, Row = 4, Progress = 8, SingleObject = 16, SingleRecord = 32, SingleSession = 64 }
 
     [Flags]
-    public enum ActionTarget { None = 0, Menu = 1, Row = 2, ToolbarWithSelection = 4, ToolbarWithText = 8 }
+    public enum ActionTarget { Menu = 1, Row = 2, ToolbarWithSelection = 4, ToolbarWithText = 8 }
 
     /// <summary>Marks a worker's method as an action with its caption.</summary>
     [AttributeUsage(AttributeTargets.Method)]

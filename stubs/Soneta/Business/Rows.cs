@@ -44,8 +44,6 @@ namespace Soneta.Business
         public Row this[Guid guid] => Session.Loaded(Rows.Where(r => r.Guid == guid)).FirstOrDefault();
         public void AddRow(Row row) => Session.AddRow(row);
         public View CreateView() => new View(this, RowCondition.Empty);
-        public bool IsEmpty => !Rows.Any();
-        public int Count => Rows.Count();
         public Row GetNext() => Rows.FirstOrDefault();
         public IEnumerator GetEnumerator() => Session.Loaded(Rows.ToList()).GetEnumerator();
     }
@@ -54,7 +52,6 @@ namespace Soneta.Business
     {
         public override Type RowType => typeof(T);
         public new T this[int id] => (T)base[id];
-        public new T this[Guid guid] => (T)base[guid];
     }
 
     /// <summary>A non-unique key: its values give the sub-table of the rows that have them.</summary>
@@ -80,7 +77,6 @@ namespace Soneta.Business
     {
         public UniqueKey(Table table, string field) : base(table, field) { }
         public T this[string value] => (T)base[new object[] { value }].GetFirst();
-        public new SubTable this[RowCondition condition] => base[condition];
     }
 
     public class SubTable : IEnumerable
@@ -137,7 +133,6 @@ namespace Soneta.Business
         }
         public Row GetFirst() => Rows.FirstOrDefault();
         public int Count => Rows.Count;
-        public Row this[int index] => Rows[index];
         public IEnumerator GetEnumerator() => Rows.GetEnumerator();
     }
 }

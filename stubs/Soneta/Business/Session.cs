@@ -10,7 +10,6 @@ namespace Soneta.Business
 
     public interface ITransaction : IDisposable
     {
-        void Commit();
         void CommitUI();
     }
 
@@ -37,15 +36,13 @@ namespace Soneta.Business
         readonly Dictionary<Type, Module> modules = new Dictionary<Type, Module>();
         readonly HashSet<Row> loaded = new HashSet<Row>();
 
-        internal Session(Login login, bool readOnly)
+        internal Session(Login login)
         {
             Login = login;
-            ReadOnly = readOnly;
             Notify(l => l.Created(this));
         }
 
         public Login Login { get; }
-        public bool ReadOnly { get; }
         Session ISessionable.Session => this;
         public event EventHandler Changed;
 
@@ -109,8 +106,7 @@ namespace Soneta.Business
         {
             readonly Session session;
             public Transaction(Session session) { this.session = session; }
-            public void Commit() => session.Notify(l => l.BusinessCommit(session));
-            public void CommitUI() => Commit();
+            public void CommitUI() => session.Notify(l => l.BusinessCommit(session));
             public void Dispose() { }
         }
     }

@@ -16,11 +16,7 @@ namespace Soneta.Types
             this.symbol = string.IsNullOrEmpty(symbol) ? null : symbol;
         }
 
-        public decimal Value => value;
         public string Symbol => symbol ?? "";
-
-        public static bool operator ==(Amount a, Amount b) => a.Equals(b);
-        public static bool operator !=(Amount a, Amount b) => !a.Equals(b);
 
         public bool Equals(Amount other) => value == other.value && Symbol == other.Symbol;
         public override bool Equals(object obj) => obj is Amount a && Equals(a);

@@ -34,8 +34,6 @@ namespace Soneta.Types
         public Date To => to;
         public bool IsEmpty => from.IsEmpty && to.IsEmpty;
 
-        public bool Contains(Date date) => !IsEmpty && from <= date && date <= to;
-
         public IEnumerator<Date> GetEnumerator()
         {
             if (IsEmpty || to < from)

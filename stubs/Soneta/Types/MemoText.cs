@@ -12,11 +12,6 @@ namespace Soneta.Types
 
         public static explicit operator MemoText(string text) => new MemoText(text);
 
-        public bool IsEmpty => string.IsNullOrEmpty(text);
-
-        public static bool operator ==(MemoText a, MemoText b) => a.Equals(b);
-        public static bool operator !=(MemoText a, MemoText b) => !a.Equals(b);
-
         public bool Equals(MemoText other) => ToString() == other.ToString();
         public override bool Equals(object obj) => obj is MemoText m && Equals(m);
         public override int GetHashCode() => ToString().GetHashCode();

@@ -14,12 +14,8 @@ namespace Soneta.Types
         public static readonly Percent Zero = new Percent(0m);
         public static readonly Percent Hundred = new Percent(1m);
 
-        /// <summary>The fraction, e.g. 0.5 for 50%.</summary>
-        public decimal Value => value;
-
         public static Percent operator +(Percent a, Percent b) => new Percent(a.value + b.value);
         public static decimal operator *(decimal d, Percent p) => d * p.value;
-        public static decimal operator *(Percent p, decimal d) => p.value * d;
         public static bool operator ==(Percent a, Percent b) => a.value == b.value;
         public static bool operator !=(Percent a, Percent b) => a.value != b.value;
 

@@ -17,8 +17,6 @@ namespace Soneta.Types
 
         public static Time operator +(Time a, Time b) => new Time(a.minutes + b.minutes);
         public static Time operator -(Time a, Time b) => new Time(a.minutes - b.minutes);
-        public static bool operator ==(Time a, Time b) => a.minutes == b.minutes;
-        public static bool operator !=(Time a, Time b) => a.minutes != b.minutes;
 
         public bool Equals(Time other) => minutes == other.minutes;
         public override bool Equals(object obj) => obj is Time t && Equals(t);

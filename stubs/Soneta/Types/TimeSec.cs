@@ -11,12 +11,7 @@ namespace Soneta.Types
 
         public TimeSec(int hours, int minutes, int seconds) { this.seconds = (hours * 60 + minutes) * 60 + seconds; }
 
-        public int TotalSeconds => seconds;
-
         public static implicit operator TimeSec(Time t) => new TimeSec(0, t.TotalMinutes, 0);
-
-        public static bool operator ==(TimeSec a, TimeSec b) => a.seconds == b.seconds;
-        public static bool operator !=(TimeSec a, TimeSec b) => a.seconds != b.seconds;
 
         public bool Equals(TimeSec other) => seconds == other.seconds;
         public override bool Equals(object obj) => obj is TimeSec t && Equals(t);

@@ -40,12 +40,6 @@ namespace Soneta.Types
             return new YearMonth(index / 12, index % 12 + 1);
         }
 
-        /// <summary>True when the day falls in this month.</summary>
-        public bool Contains(Date date) => !IsEmpty && !date.IsEmpty && date.Year == year && date.Month == month;
-
-        public static bool operator ==(YearMonth a, YearMonth b) => a.Equals(b);
-        public static bool operator !=(YearMonth a, YearMonth b) => !a.Equals(b);
-
         public bool Equals(YearMonth other) => year == other.year && month == other.month;
         public override bool Equals(object obj) => obj is YearMonth ym && Equals(ym);
         public override int GetHashCode() => year * 12 + month;

@@ -30,7 +30,6 @@ namespace Soneta.Zadania
         public class ZadanieTable : Table<Zadanie>
         {
             public Key<Zadanie> WgDefinicja => new Key<Zadanie>(this, "Definicja");
-            public Key<Zadanie> WgProjekt => new Key<Zadanie>(this, "Projekt");
         }
 
         public class DefZadaniaTable : Table<DefZadania>

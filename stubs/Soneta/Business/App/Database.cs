@@ -26,7 +26,7 @@ namespace Soneta.Business.App
         public Database Database { get; }
         public Operator Operator { get; set; }
         public Date CurrentDate { get; }
-        public Session CreateSession(bool readOnly, bool config) => new Session(this, readOnly);
+        public Session CreateSession(bool readOnly, bool config) => new Session(this);
     }
 
     /// <summary>

@@ -42,8 +42,6 @@ namespace Soneta.Business.App
         public static IEnumerable<Type> WorkersFor(Type rowType) =>
             workers.Where(w => w.DataType.IsAssignableFrom(rowType)).Select(w => w.WorkerType).Distinct().ToList();
 
-        public static IEnumerable<Type> Views => views;
-
         /// <summary>What a [Context] property or an IsVisible parameter of this type gets from the Context.</summary>
         public static object FromContext(Context cx, Type type)
         {

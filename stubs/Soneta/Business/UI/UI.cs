@@ -9,8 +9,7 @@ namespace Soneta.Business.UI
     /// <summary>A message shown to the user.</summary>
     public class MessageBoxInformation
     {
-        public MessageBoxInformation(string caption) { Caption = caption; }
-        public string Caption { get; }
+        public MessageBoxInformation(string caption) { }
         public string Text { get; set; }
         public override string ToString() => Text;
     }
