@@ -70,11 +70,14 @@ static class Program
                 cx.Set(row);
                 foreach (var w in Host.WorkersFor(row.GetType()))
                 {
+                    // Action classes that show nothing of their own are left out.
+                    var shown = w.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0).ToList();
+                    if (shown.Count == 0) continue;
                     object worker;
                     try { worker = Host.CreateWorker(w, cx); }
                     catch (Exception e) { Console.WriteLine("  [" + w.Name + "] (" + (e.InnerException ?? e).Message + ")"); continue; }
                     Console.WriteLine("  [" + w.Name + "]");
-                    foreach (var p in w.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0))
+                    foreach (var p in shown)
                         Console.WriteLine("    " + p.Name + " = " + Show(() => p.GetValue(worker)));
                 }
                 break;
