@@ -353,7 +353,7 @@ namespace talsaDex
                         // Travel is priced only through the employee's rate when the option is
                         // set. Without the option, no value or price is given here.
                         posKP = DodajPozycje(Dokument, sum.Prac, (double)sum.GodzinyDojazd, "PR.DOJAZD", Percent.Hundred, 0m,wgStawkiPracownika);
-                        posKP.Features["PracaIds"] = sum.zadIds.ToArray();
+                        posKP.Features["PracaIds"] = sum.zadIdsDojazd.ToArray();
                         poz = true;
                     }
                     if (sum.GodzinySzkolenia > 0m)
@@ -413,7 +413,14 @@ namespace talsaDex
                 }
             }
             foreach (Zadanie zad in processedZad)
+            {
                 DodajDokumentDoZadania(zad, Dokument);
+                zmienStan(zad, "Rozliczona");
+            }
+            foreach (SumRozPrac sum in GodzinyPracownikow.Values)
+                if (sum.Premia > 0m)
+                    foreach (string id in sum.premIds)
+                        zmienStan(zm.Zadania[int.Parse(id)], "Rozliczony");
         }
 
         private class StawkaRozGodzin

@@ -163,7 +163,7 @@ namespace talsaDex.Tests
             {
                 "110 PR.CHOROBOWE 1 0.00 0% ",
                 "110 PR.DOD.K 2 20.00 0%  1023=20.00",
-                "110 PR.DOJAZD 2 60.00 100% 1050,1051,1052,1053,1054,1055,1056 1014=60.00",
+                "110 PR.DOJAZD 2 60.00 100% 1053 1014=60.00",
                 "110 PR.PRACA.GODZ 16 640.00 20% 1050,1051,1052 1023=640.00",
                 "110 PR.PRACA.GODZ.100 6 240.00 100% 1052 1023=240.00",
                 "110 PR.PRACA.GODZ.50 2 80.00 50% 1051 1023=80.00",
@@ -179,6 +179,17 @@ namespace talsaDex.Tests
             Assert.Null(Z(1070).DokHanHan);
             var linia = (PozycjaDokHandlowego)P(Worker(Z(1060), "KartaPracyExtender"), "PozycjaRozliczenia");
             Assert.Equal("PR.PRACA.DZIEN 1060,1061", linia.Towar.Kod + " " + Ids(linia));
+            var dojazd = (PozycjaDokHandlowego)P(Worker(Z(1053), "KartaPracyExtender"), "PozycjaRozliczenia");
+            Assert.Equal("PR.DOJAZD Dni: 4", dojazd.Towar.Kod + " " + ((PozycjaRozliczeniaWorker)Worker(dojazd, "PozycjaRozliczeniaWorker")).ZaDni);
+            // Settled work is closed: cards "Rozliczona", counted bonuses "Rozliczony", so a second settlement finds nothing.
+            Assert.All(new[] { 1050, 1053, 1056, 1060, 1061 }, id => Assert.Equal("Rozliczona", Z(id).StanZadania.Kod));
+            Assert.Equal("Rozliczony Proponowany", Z(1080).StanZadania.Kod + " " + Z(1081).StanZadania.Kod);
+            Assert.Empty(Dodane<PozycjaDokHandlowego>(() => b.Uruchom(b.Row<DokumentHandlowy>(1120), "Rozlicz czas pracy")));
+            // Deleting the travel line reopens its card only; deleting the document reopens the rest.
+            using (var t = b.Session.Logout(true)) { dojazd.Delete(); t.CommitUI(); }
+            Assert.Equal("Wprowadzona Rozliczona", Z(1053).StanZadania.Kod + " " + Z(1050).StanZadania.Kod);
+            using (var t = b.Session.Logout(true)) { dok.Delete(); t.CommitUI(); }
+            Assert.Equal("Wprowadzona Zaakceptowany", Z(1050).StanZadania.Kod + " " + Z(1080).StanZadania.Kod);
         }
 
         [Fact]

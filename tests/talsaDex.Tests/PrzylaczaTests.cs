@@ -23,7 +23,7 @@ namespace talsaDex.Tests
     {
         readonly Baza b = new Baza();
 
-        const int Umowa = 3020, KontraktP = 3021, KontraktA = 3022, ZlA = 3030, ZlAlvetix = 3031, ZlBezKontraktu = 3032, ProjPolna = 3033, Zl2020 = 3034;
+        const int Umowa = 3020, KontraktP = 3021, KontraktA = 3022, ZlA = 3030, ZlAlvetix = 3031, ZlBezKontraktu = 3032, ProjPolna = 3033, Zl2022 = 3034;
 
         Zadanie Z(int id) => b.Row<Zadanie>(id);
 
@@ -48,12 +48,12 @@ namespace talsaDex.Tests
         }
 
         [Theory]
-        [InlineData(1, "PrzylaczaZlecenia", "Okres=2025-01-01..2025-12-31", new[] { ZlA }, new[] { ZlAlvetix, ZlBezKontraktu, Zl2020 })]
-        [InlineData(1, "PrzylaczaZlecenia", "Stan=77|Kontrakt=3021", new[] { ZlBezKontraktu }, new[] { ZlA, Zl2020 })]
-        [InlineData(2, "PrzylaczaZlecenia", "", new[] { ZlA, ZlAlvetix }, new[] { ZlBezKontraktu, Zl2020 })] // a Kierownik starts filtered to himself
-        [InlineData(1, "PrzylaczaZleceniaPodwykonawcy", "", new[] { ZlA, ZlAlvetix }, new[] { ZlBezKontraktu, Zl2020 })]
+        [InlineData(1, "PrzylaczaZlecenia", "Okres=2025-01-01..2025-12-31", new[] { ZlA }, new[] { ZlAlvetix, ZlBezKontraktu, Zl2022 })]
+        [InlineData(1, "PrzylaczaZlecenia", "Stan=77|Kontrakt=3021", new[] { ZlBezKontraktu }, new[] { ZlA, Zl2022 })]
+        [InlineData(2, "PrzylaczaZlecenia", "", new[] { ZlA, ZlAlvetix }, new[] { ZlBezKontraktu, Zl2022 })] // a Kierownik starts filtered to himself
+        [InlineData(1, "PrzylaczaZleceniaPodwykonawcy", "", new[] { ZlA, ZlAlvetix }, new[] { ZlBezKontraktu, Zl2022 })]
         [InlineData(3003, "PrzylaczaZleceniaPodwykonawcy", "", new[] { ZlA }, new[] { ZlAlvetix, ZlBezKontraktu })] // his subcontractor only
-        [InlineData(3003, "PrzylaczaZleceniaPodwykonawcy", "Aktywne=false", new[] { ZlBezKontraktu }, new[] { ZlA, Zl2020 })]
+        [InlineData(3003, "PrzylaczaZleceniaPodwykonawcy", "Aktywne=false", new[] { ZlBezKontraktu }, new[] { ZlA, Zl2022 })]
         public void C1_zlecenia_przylaczy_filtrowane(int op, string widok, string pars, int[] sa, int[] nie)
         {
             b.Login.Operator = b.Row<Operator>(op);
@@ -96,10 +96,10 @@ namespace talsaDex.Tests
         [Fact]
         public void PostepPracParms_miesiac_liczony_od_roku_przylacza()
         {
-            var z = Z(Zl2020); // PrzylaczeRok 2020, PPI1 and PPI15 filled
-            Assert.Equal(15, PostepPracParms.GetMontId(z, new YearMonth(2021, 3)));
-            Assert.Equal(new YearMonth(2021, 3), PostepPracParms.GetYearMonth(z, 15));
-            Assert.Equal(0, PostepPracParms.GetMontId(z, new YearMonth(2019, 12)));
+            var z = Z(Zl2022); // PrzylaczeRok 2022, PPI1 and PPI15 filled
+            Assert.Equal(15, PostepPracParms.GetMontId(z, new YearMonth(2023, 3)));
+            Assert.Equal(new YearMonth(2023, 3), PostepPracParms.GetYearMonth(z, 15));
+            Assert.Equal(0, PostepPracParms.GetMontId(z, new YearMonth(2021, 12)));
             Assert.Equal(15, PostepPracParms.OstatniPostepPracId(z));
         }
 
@@ -159,8 +159,8 @@ namespace talsaDex.Tests
         [Fact]
         public void C6_napraw_PP_i_nowe_PP()
         {
-            b.Uruchom(Z(Zl2020), "Narzędzia/Napraw PP");
-            Assert.Equal("Styczeń 2020:projektuzgodniony", (string)Z(Zl2020).Features["PPI1"]);
+            b.Uruchom(Z(Zl2022), "Narzędzia/Napraw PP");
+            Assert.Equal("Styczeń 2022:projektuzgodniony", (string)Z(Zl2022).Features["PPI1"]);
             var pp = (Zadanie)b.Uruchom(Z(ZlA), "Dodaj PP");
             Assert.Equal(("PP", Z(ZlA), "Nowy"), (pp.Definicja.Symbol, pp.Nadrzedne, pp.StanZadania.Kod));
         }
