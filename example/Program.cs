@@ -56,30 +56,61 @@ static class Program
             case "akcja":
                 var type = Values.TypeByName(c[1]);
                 cx.Set(c[2] == "-" ? Array.CreateInstance(type, 0) : Find(c[1], c[2]));
-                var pars = c.Skip(4).Select(p => p.Split('=', 2)).ToList();
-                foreach (var p in pars.Where(p => char.IsUpper(p[0][0]) && IsRowClass(p[0])))
-                    cx.Set(Find(p[0], p[1]));
+                var pars = Parametry(c.Skip(4), cx);
                 var call = new ActionCall(cx, type, c[3]);
-                foreach (var p in pars.Where(p => !IsRowClass(p[0])))
+                foreach (var p in pars)
                     call.Set(p[0], p[1]);
                 Print(call.Invoke(), "");
                 break;
             case "pokaz":
                 var row = Find(c[1], c[2]);
-                Print(row, "");
                 cx.Set(row);
-                foreach (var w in Host.WorkersFor(row.GetType()))
+                // The row's form: its workers (action classes that show nothing of their own left out), made once.
+                var form = new List<(Type, object)>();
+                foreach (var w in Host.WorkersFor(row.GetType()).Where(w => Shown(w).Count > 0))
                 {
-                    // Action classes that show nothing of their own are left out.
-                    var shown = w.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0).ToList();
-                    if (shown.Count == 0) continue;
-                    object worker;
-                    try { worker = Host.CreateWorker(w, cx); }
-                    catch (Exception e) { Console.WriteLine("  [" + w.Name + "] (" + (e.InnerException ?? e).Message + ")"); continue; }
+                    try { form.Add((w, Host.CreateWorker(w, cx))); }
+                    catch (Exception e) { form.Add((w, e.InnerException ?? e)); }
+                }
+                // Each value goes to the first worker with that writable property, else to the row; saved together.
+                using (var t = session.Logout(true))
+                {
+                    foreach (var p in c.Skip(3).Select(p => p.Split('=', 2)))
+                    {
+                        var w = form.Select(f => f.Item2).Where(o => !(o is Exception)).FirstOrDefault(w => Shown(w.GetType()).Any(wp => wp.Name == p[0] && wp.CanWrite));
+                        if (w != null) Host.SetParameter(new[] { w }, p[0], p[1], cx);
+                        else login.Database.Set(row, p[0], p[1]);
+                    }
+                    t.CommitUI();
+                }
+                Print(row, "");
+                foreach (var (w, worker) in form)
+                {
+                    if (worker is Exception e) { Console.WriteLine("  [" + w.Name + "] (" + e.Message + ")"); continue; }
                     Console.WriteLine("  [" + w.Name + "]");
-                    foreach (var p in shown)
+                    foreach (var p in Shown(w))
                         Console.WriteLine("    " + p.Name + " = " + Show(() => p.GetValue(worker)));
                 }
+                break;
+            case "lista":
+                var parType = typeof(talsaDex.Tools).Assembly.GetTypes().FirstOrDefault(t => t.Name == c[1]) ?? throw new ArgumentException("Brak klasy " + c[1]);
+                // A view's parameters come from its InitContext; a row class also goes to the object when it has that property.
+                Parametry(c.Skip(3), cx);
+                var obj = Host.ViewParameter(cx, parType) ?? Host.CreateWorker(parType, cx);
+                foreach (var p in c.Skip(3).Select(p => p.Split('=', 2)).Where(p => parType.GetProperty(p[0]) != null || !IsRowClass(p[0])))
+                    Host.SetParameter(new[] { obj }, p[0], p[1], cx);
+                foreach (var item in (IEnumerable)parType.GetMethod("GetList" + c[2]).Invoke(obj, null))
+                    Console.WriteLine(item is Row lr ? Short(lr) : Values.Format(item));
+                break;
+            case "nowy":
+                // "New" on the list: the view's default new row, its row-typed properties taken from the Context the attribute prepared.
+                var nview = Host.CreateView(cx, c[1], c.Skip(2).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])));
+                var newRow = nview.NewRows.FirstOrDefault(n => n.Default) ?? nview.NewRows.First();
+                newRow.InitContext(cx);
+                var added = (Row)Activator.CreateInstance(newRow.RowType);
+                foreach (var p in newRow.RowType.GetProperties().Where(p => typeof(Row).IsAssignableFrom(p.PropertyType) && p.SetMethod?.IsPublic == true && cx.Items.Any(i => i.GetType() == p.PropertyType)))
+                    p.SetValue(added, cx[p.PropertyType]);
+                using (var t = session.Logout(true)) { session.AddRow(added); t.CommitUI(); }
                 break;
             case "widok":
                 var view = Host.CreateView(cx, c[1], c.Skip(2).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])));
@@ -97,6 +128,18 @@ static class Program
         session.Save();
         foreach (var r in login.Database.RowsOf(typeof(Row)).Except(before)) Print(r, "dodano: ");
     }
+
+    /// <summary>Name=value pairs in order; a row class puts that row into the Context instead.</summary>
+    static List<string[]> Parametry(IEnumerable<string> args, Context cx)
+    {
+        var pars = args.Select(p => p.Split('=', 2)).ToList();
+        foreach (var p in pars.Where(p => char.IsUpper(p[0][0]) && IsRowClass(p[0])))
+            cx.Set(Find(p[0], p[1]));
+        return pars.Where(p => !IsRowClass(p[0])).ToList();
+    }
+
+    static List<PropertyInfo> Shown(Type worker) =>
+        worker.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0).ToList();
 
     static bool IsRowClass(string name)
     {

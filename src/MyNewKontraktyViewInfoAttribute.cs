@@ -5,13 +5,13 @@ using Soneta.Zadania;
 namespace talsaDex
 {
     /// <summary>
-    /// A "new row" entry that creates a Zadanie with the project definition of the given symbol
+    /// A "new row" entry that creates a Projekt with the project definition of the given symbol
     /// already set in the context.
     /// </summary>
     public class MyNewKontraktyViewInfoAttribute : NewRowAttribute
     {
         private String symbol;
-        public MyNewKontraktyViewInfoAttribute(String nazwa, String symbol) : base(nazwa, typeof(Zadanie))
+        public MyNewKontraktyViewInfoAttribute(String nazwa, String symbol) : base(nazwa, typeof(Projekt))
         {
             this.symbol = symbol;
             Default = true;

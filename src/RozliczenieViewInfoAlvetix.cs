@@ -20,7 +20,7 @@ namespace talsaDex
     {
         private string symbol;
         public MyNewRozliczeniaAlvetixAttribute(string nazwa, string symbol)
-            : base(nazwa, typeof(Zadanie))
+            : base(nazwa, typeof(DokumentHandlowy))
         {
             this.symbol = symbol;
             Default = true;

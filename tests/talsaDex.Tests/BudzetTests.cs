@@ -233,8 +233,9 @@ namespace talsaDex.Tests
             var cx = new Context(b.Session);
             var v = Host.CreateView(cx, widok, new Dictionary<string, string> { { "Okres", okres }, { "Projekt", projekt }, { "FazaProjektu", faza } });
             Assert.Equal(ids, v.Cast<Row>().Select(r => r.ID));
-            v.NewRows.Single().InitContext(cx);
-            Assert.Equal((def, "PR"), (((DefDokHandlowego)cx[typeof(DefDokHandlowego)]).Symbol, ((Magazyn)cx[typeof(Magazyn)]).Symbol));
+            var nowy = v.NewRows.Single();
+            nowy.InitContext(cx);
+            Assert.Equal((typeof(DokumentHandlowy), def, "PR"), (nowy.RowType, ((DefDokHandlowego)cx[typeof(DefDokHandlowego)]).Symbol, ((Magazyn)cx[typeof(Magazyn)]).Symbol));
         }
 
         [Fact]

@@ -75,8 +75,7 @@ namespace talsaDex.Tests
         [InlineData("chorobowe", 1013)]
         public void DodajCzasPracy_urlop_i_chorobowe_ida_na_domyslny_budzet_OCH(string typ, int faza)
         {
-            // The default budget is looked up by the current year ("26/OCH" in the sample database).
-            b.Row<BudzetProjektu>(1011).Symbol = (Date.Today.Year % 100).ToString("00") + "/OCH";
+            // The default budget is looked up by the current year: "26/OCH" on the sample database's 2026-11-20.
             var karta = Dodane<Zadanie>(() => b.Uruchom(typeof(Zadanie), "Dodaj czas pracy",
                 ("Okres", "2026-11-19"), ("Pracownicy", "110"), ("Budzet", "1021"), ("TypDnia", typ))).Single();
             Assert.Same(b.Row<BudzetProjektu>(1011), karta.Features["ZadBudzet"]);
@@ -87,8 +86,11 @@ namespace talsaDex.Tests
         [Fact]
         public void DodajCzasPracy_bez_budzetu_kazdy_dzien_jest_bledem()
         {
-            var tekst = ((MessageBoxInformation)b.Uruchom(typeof(Zadanie), "Dodaj czas pracy",
-                ("Okres", "2026-11-19..2026-11-20"), ("Pracownicy", "110"))).Text;
+            // The host refuses the empty [Required] budget; past it, each day fails in its own session and leaves no card.
+            var call = b.Akcja(typeof(Zadanie), "Dodaj czas pracy", ("Okres", "2026-11-19..2026-11-20"), ("Pracownicy", "110"));
+            Assert.Throws<InvalidOperationException>(() => call.Invoke());
+            string tekst = null;
+            Assert.Empty(Dodane<Zadanie>(() => tekst = ((MessageBoxInformation)call.Method.Invoke(call.Worker, null)).Text));
             Assert.StartsWith("Dodano zapisów : 0 Błędów : 2.|", tekst);
             Assert.Equal(3, tekst.Split('|').Length);
         }
@@ -115,6 +117,7 @@ namespace talsaDex.Tests
             {
                 Assert.Equal("PREMIA", p.Definicja.Symbol);
                 Assert.Equal("Proponowany", p.StanZadania.Kod);
+                Assert.Equal(new Date(2026, 11, 20), p.DataOd); // the database's date, so "Rozlicz Pracę" finds it in November
                 Assert.Equal(new YearMonth(2026, 11), (YearMonth)p.Features["MiesiacRozliczenia"]);
                 Assert.Same(b.Row<BudzetProjektu>(1021), p.Features["ZadBudzet"]);
                 Assert.Same(b.Row<PozycjaBudzProj>(1023), p.Features["ZadFazaBudżetu"]);

@@ -262,15 +262,16 @@ namespace talsaDex.Tests
         }
 
         [Theory]
-        [InlineData("Kontrakty", typeof(DefProjektu), "PROJ")]
-        [InlineData("OfertyAlvetix", typeof(DefZadania), "OFT")]
-        [InlineData("PismaWychodzace", typeof(DefZadania), "W")]
-        [InlineData("PrzylaczaZlecenia", typeof(DefZadania), "PRZY")]
-        public void C13_nowy_wiersz_widoku_ustawia_definicje(string widok, Type typ, string symbol)
+        [InlineData("Kontrakty", typeof(Projekt), typeof(DefProjektu), "PROJ")]
+        [InlineData("OfertyAlvetix", typeof(Zadanie), typeof(DefZadania), "OFT")]
+        [InlineData("PismaWychodzace", typeof(Zadanie), typeof(DefZadania), "W")]
+        [InlineData("PrzylaczaZlecenia", typeof(Zadanie), typeof(DefZadania), "PRZY")]
+        public void C13_nowy_wiersz_widoku_ustawia_definicje(string widok, Type wiersz, Type typ, string symbol)
         {
             var cx = new Context(b.Session);
-            Host.CreateView(new Context(b.Session), widok).NewRows.Single().InitContext(cx);
-            Assert.Equal(symbol, cx[typ].ToString());
+            var nowy = Host.CreateView(new Context(b.Session), widok).NewRows.Single();
+            nowy.InitContext(cx);
+            Assert.Equal((wiersz, symbol), (nowy.RowType, cx[typ].ToString()));
         }
 
         [Theory]

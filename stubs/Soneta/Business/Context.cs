@@ -88,7 +88,8 @@ namespace Soneta.Business
     /// <summary>How a list offers a new row: it prepares the context for it.</summary>
     public class NewRowAttribute : Attribute
     {
-        public NewRowAttribute(string name, Type rowType) { }
+        public NewRowAttribute(string name, Type rowType) { RowType = rowType; }
+        public Type RowType { get; }
         public bool Default { get; set; }
         public virtual void InitContext(Context context) { }
     }
@@ -98,7 +99,8 @@ namespace Soneta.Business
 
     public class CaptionAttribute : Attribute
     {
-        public CaptionAttribute(string caption) { }
+        public CaptionAttribute(string caption) { Caption = caption; }
+        public string Caption { get; }
     }
 
     public class PriorityAttribute : Attribute

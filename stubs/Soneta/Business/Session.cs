@@ -100,7 +100,12 @@ namespace Soneta.Business
         public object GetService(Type type) => Host.Service(type);
         public void ExecuteSpecialAccessSection(Method method) => method();
         public void InvokeChanged() => Changed?.Invoke(this, EventArgs.Empty);
-        public void Dispose() { }
+
+        /// <summary>Rows this session added and did not save are dropped.</summary>
+        public void Dispose()
+        {
+            foreach (var r in Login.Database.AllRows.Where(r => r.Session == this && r.State == RowState.Added)) Login.Database.Remove(r);
+        }
 
         class Transaction : ITransaction
         {

@@ -18,7 +18,8 @@ namespace Soneta.Types
         public static readonly Date Empty = default(Date);
         public static readonly Date MinValue = new Date(1900, 1, 1);
         public static readonly Date MaxValue = new Date(9999, 12, 31);
-        public static Date Today => new Date(DateTime.Today);
+        /// <summary>The open database's date (the machine's until one is opened).</summary>
+        public static Date Today { get; internal set; } = new Date(DateTime.Today);
 
         public bool IsEmpty => value == DateTime.MinValue;
         public int Year => value.Year;

@@ -109,6 +109,13 @@ namespace Soneta.Zadania
         public Projekt Projekt { get; set; }
         public Zadanie Nadrzedne { get; set; }
 
+        /// <summary>A new task starts on the current date.</summary>
+        protected internal override void OnAdded()
+        {
+            base.OnAdded();
+            if (DataOd.IsEmpty) DataOd = Date.Today;
+        }
+
         /// <summary>Setting it on a task in a session gives the task its used-device row (or moves that row to the device).</summary>
         public Urzadzenie Urzadzenie
         {

@@ -21,7 +21,7 @@ namespace Soneta.Business.App
         {
             Database = database;
             Operator = op;
-            CurrentDate = currentDate;
+            CurrentDate = Date.Today = currentDate;
         }
         public Database Database { get; }
         public Operator Operator { get; set; }
@@ -92,7 +92,7 @@ namespace Soneta.Business.App
             var db = new Database { Name = (string)root.Attribute("Nazwa") ?? System.IO.Path.GetFileNameWithoutExtension(path) };
             db.Read(root);
             var op = db.RowsOf(typeof(Operator)).Cast<Operator>().FirstOrDefault(o => o.Name == (string)root.Attribute("Operator"));
-            var date = root.Attribute("Data") != null ? Date.Parse((string)root.Attribute("Data")) : Date.Today;
+            var date = root.Attribute("Data") != null ? Date.Parse((string)root.Attribute("Data")) : new Date(DateTime.Today);
             var login = new Login(db, op, date);
             var session = login.CreateSession(false, false);
             foreach (var r in db.AllRows)
@@ -135,7 +135,8 @@ namespace Soneta.Business.App
             return a;
         }
 
-        void Set(Row row, string name, string text)
+        /// <summary>A field, reference or "Features.X" of the row set from its text.</summary>
+        public void Set(Row row, string name, string text)
         {
             if (name.StartsWith("Features."))
             {

@@ -65,16 +65,22 @@ namespace Soneta.Business.App
         }
 
         /// <summary>A worker (made with its (Context) constructor if it has one) with its [Context] properties filled.</summary>
-        public static object CreateWorker(Type type, Context cx)
+        public static object CreateWorker(Type type, Context cx, bool parameters = true)
         {
             var worker = type.GetConstructor(new[] { typeof(Context) }) != null ? Activator.CreateInstance(type, cx) : Activator.CreateInstance(type, true);
-            foreach (var p in type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
-                if (p.GetCustomAttribute<ContextAttribute>() != null && p.CanWrite)
+            FillContext(worker, cx, parameters);
+            return worker;
+        }
+
+        /// <summary>Fills the worker's [Context] properties: the rows and Context, and with parameters its parameter objects.</summary>
+        public static void FillContext(object worker, Context cx, bool parameters)
+        {
+            foreach (var p in worker.GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+                if (p.GetCustomAttribute<ContextAttribute>() != null && p.CanWrite && (parameters || !typeof(ContextBase).IsAssignableFrom(p.PropertyType)))
                 {
                     var v = FromContext(cx, p.PropertyType);
                     if (v != null) p.SetValue(worker, v);
                 }
-            return worker;
         }
 
         public static void SetParameter(IEnumerable<object> targets, string name, string text, Context cx)
@@ -87,6 +93,19 @@ namespace Soneta.Business.App
                 return;
             }
             throw new ArgumentException("Brak parametru " + name);
+        }
+
+        /// <summary>A view's parameter object of that type, as the first registered view whose InitContext makes one gives it.</summary>
+        public static object ViewParameter(Context cx, Type type)
+        {
+            foreach (var t in views)
+            {
+                var vcx = new Context(cx.Session);
+                foreach (var item in cx.Items) vcx.Set(item);
+                ((ViewInfo)Activator.CreateInstance(t, true)).OnInitContext(vcx);
+                if (vcx[type] != null) return vcx[type];
+            }
+            return null;
         }
 
         /// <summary>The folder view registered under the resource name, its parameters set between InitContext and CreateView.</summary>
@@ -105,27 +124,31 @@ namespace Soneta.Business.App
 namespace Soneta.Business.App
 {
     /// <summary>
-    /// An action found by its caption among the workers registered for the row type, with its
-    /// worker made and its [Context] properties and parameter objects filled from the Context.
+    /// An action found by its caption among the workers registered for the row type (or a form's
+    /// command button: a public method without [Action], by its name), with its worker made and its
+    /// [Context] properties filled from the Context; its parameter objects only when it is available.
     /// </summary>
     public class ActionCall
     {
         readonly Context context;
+        readonly bool available;
         public object Worker { get; }
         public MethodInfo Method { get; }
 
         public ActionCall(Context context, Type rowType, string caption)
         {
             this.context = context;
-            foreach (var type in Host.WorkersFor(rowType))
-            {
-                Method = type.GetMethods().FirstOrDefault(m => m.GetCustomAttribute<ActionAttribute>()?.Caption == caption);
-                if (Method == null) continue;
-                Worker = Host.CreateWorker(type, context);
-                return;
-            }
-            throw new InvalidOperationException("Brak akcji \"" + caption + "\" dla " + rowType.Name);
+            var methods = Host.WorkersFor(rowType).SelectMany(t => t.GetMethods()).ToList();
+            Method = methods.FirstOrDefault(m => m.GetCustomAttribute<ActionAttribute>()?.Caption == caption)
+                ?? methods.FirstOrDefault(m => m.Name == caption && m.GetCustomAttribute<ActionAttribute>() == null && !m.IsSpecialName && !m.IsStatic && m.GetParameters().Length == 0)
+                ?? throw new InvalidOperationException("Brak akcji \"" + caption + "\" dla " + rowType.Name);
+            Worker = Host.CreateWorker(Method.ReflectedType, context, false);
+            // The host makes no parameters for an action it does not show.
+            available = Check("IsVisible") && Check("IsEnabled");
+            if (available) Host.FillContext(Worker, context, true);
         }
+
+        string Caption => Method.GetCustomAttribute<ActionAttribute>()?.Caption ?? Method.Name;
 
         /// <summary>The parameter objects (ContextBase) the worker was given.</summary>
         public IEnumerable<object> Parameters => Worker.GetType().GetProperties()
@@ -133,7 +156,10 @@ namespace Soneta.Business.App
             .Select(p => p.GetValue(Worker)).Where(v => v != null).ToList();
 
         /// <summary>Sets a parameter the way the user types it, on the first parameter object that has it.</summary>
-        public void Set(string name, string text) => Host.SetParameter(Parameters.Append(Worker), name, text, context);
+        public void Set(string name, string text)
+        {
+            if (available) Host.SetParameter(Parameters.Append(Worker), name, text, context);
+        }
 
         public bool Check(string prefix)
         {
@@ -141,12 +167,29 @@ namespace Soneta.Business.App
             return m == null || (bool)m.Invoke(m.IsStatic ? null : Worker, m.GetParameters().Select(p => Host.FromContext(context, p.ParameterType)).ToArray());
         }
 
-        /// <summary>Runs the action unless IsVisible/IsEnabled refuse it; a report is rendered and handed to its output.</summary>
+        /// <summary>
+        /// Runs the action unless it is unavailable or a [Required] parameter is empty; a form's
+        /// command button runs in a committed transaction; a report is rendered and handed to its output.
+        /// </summary>
         public object Invoke()
         {
-            if (!Check("IsVisible") || !Check("IsEnabled"))
-                throw new InvalidOperationException("Akcja \"" + Method.GetCustomAttribute<ActionAttribute>().Caption + "\" jest niedostępna");
-            var result = Method.Invoke(Worker, null);
+            if (!available)
+                throw new InvalidOperationException("Akcja \"" + Caption + "\" jest niedostępna");
+            foreach (var par in Parameters)
+                foreach (var p in par.GetType().GetProperties().Where(p => p.GetCustomAttribute<RequiredAttribute>() != null))
+                {
+                    var v = p.GetValue(par);
+                    if (v == null || v.Equals(Values.Empty(p.PropertyType)) || v is Array a && a.Length == 0)
+                        throw new InvalidOperationException("Pole \"" + (p.GetCustomAttribute<CaptionAttribute>()?.Caption ?? p.Name) + "\" jest wymagane");
+                }
+            object result;
+            if (Method.GetCustomAttribute<ActionAttribute>() != null) result = Method.Invoke(Worker, null);
+            else
+                using (var t = context.Session.Logout(true))
+                {
+                    result = Method.Invoke(Worker, null);
+                    t.CommitUI();
+                }
             var render = result?.GetType().GetMethod("Render", Type.EmptyTypes);
             return render != null ? render.Invoke(result, null) : result;
         }
