@@ -58,7 +58,7 @@ static class Program
                 cx.Set(c[2] == "-" ? Array.CreateInstance(type, 0) : Find(c[1], c[2]));
                 var pars = Parametry(c.Skip(4), cx);
                 var call = new ActionCall(cx, type, c[3]);
-                foreach (var p in pars)
+                foreach (var p in pars.Where(p => !IsRowClass(p[0])))
                     call.Set(p[0], p[1]);
                 Print(call.Invoke(), "");
                 break;
@@ -95,16 +95,16 @@ static class Program
             case "lista":
                 var parType = typeof(talsaDex.Tools).Assembly.GetTypes().FirstOrDefault(t => t.Name == c[1]) ?? throw new ArgumentException("Brak klasy " + c[1]);
                 // A view's parameters come from its InitContext; a row class also goes to the object when it has that property.
-                Parametry(c.Skip(3), cx);
+                var lpars = Parametry(c.Skip(3), cx);
                 var obj = Host.ViewParameter(cx, parType) ?? Host.CreateWorker(parType, cx);
-                foreach (var p in c.Skip(3).Select(p => p.Split('=', 2)).Where(p => parType.GetProperty(p[0]) != null || !IsRowClass(p[0])))
+                foreach (var p in lpars.Where(p => parType.GetProperty(p[0]) != null || !IsRowClass(p[0])))
                     Host.SetParameter(new[] { obj }, p[0], p[1], cx);
                 foreach (var item in (IEnumerable)parType.GetMethod("GetList" + c[2]).Invoke(obj, null))
                     Console.WriteLine(item is Row lr ? Short(lr) : Values.Format(item));
                 break;
             case "nowy":
                 // "New" on the list: the view's default new row, its row-typed properties taken from the Context the attribute prepared.
-                var nview = Host.CreateView(cx, c[1], c.Skip(2).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])));
+                var nview = CreateView(c, cx);
                 var newRow = nview.NewRows.FirstOrDefault(n => n.Default) ?? nview.NewRows.First();
                 newRow.InitContext(cx);
                 var added = (Row)Activator.CreateInstance(newRow.RowType);
@@ -113,7 +113,7 @@ static class Program
                 using (var t = session.Logout(true)) { session.AddRow(added); t.CommitUI(); }
                 break;
             case "widok":
-                var view = Host.CreateView(cx, c[1], c.Skip(2).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])));
+                var view = CreateView(c, cx);
                 foreach (Row r in (IEnumerable)view ?? new Row[0]) Console.WriteLine(Short(r));
                 break;
             case "zatwierdz":
@@ -129,14 +129,18 @@ static class Program
         foreach (var r in login.Database.RowsOf(typeof(Row)).Except(before)) Print(r, "dodano: ");
     }
 
-    /// <summary>Name=value pairs in order; a row class puts that row into the Context instead.</summary>
+    /// <summary>Name=value pairs in order; a row class also puts that row into the Context.</summary>
     static List<string[]> Parametry(IEnumerable<string> args, Context cx)
     {
         var pars = args.Select(p => p.Split('=', 2)).ToList();
         foreach (var p in pars.Where(p => char.IsUpper(p[0][0]) && IsRowClass(p[0])))
             cx.Set(Find(p[0], p[1]));
-        return pars.Where(p => !IsRowClass(p[0])).ToList();
+        return pars;
     }
+
+    /// <summary>The folder view of "widok"/"nowy" <ResourceName> [Param=value ...].</summary>
+    static View CreateView(List<string> c, Context cx) =>
+        Host.CreateView(cx, c[1], c.Skip(2).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])));
 
     static List<PropertyInfo> Shown(Type worker) =>
         worker.GetProperties().Where(p => p.GetCustomAttribute<ContextAttribute>() == null && p.GetIndexParameters().Length == 0).ToList();
