@@ -127,7 +127,7 @@ namespace talsaDex
             get
             {
                 Operator op = Projekt.Session.Login.Operator;
-                if (!op.Features["Szef"] && Projekt.Prowadzacy.ID != op.ID) return 0;
+                if (!op.Features["Szef"] && Projekt.Prowadzacy?.ID != op.ID) return 0;
 
                 Currency zwrot = Currency.Zero;
                 try
@@ -164,7 +164,7 @@ namespace talsaDex
             get
             {
                 Operator op = Projekt.Session.Login.Operator;
-                if (!op.Features["Szef"] && Projekt.Prowadzacy.ID != op.ID) return 0;
+                if (!op.Features["Szef"] && Projekt.Prowadzacy?.ID != op.ID) return 0;
 
                 BudzetProjektuInfoWorker info = new BudzetProjektuInfoWorker(Cx);
                 info.BudzetProjektu = Projekt.BudzetPodstawowy;
@@ -178,7 +178,7 @@ namespace talsaDex
             get
             {
                 Operator op = Projekt.Session.Login.Operator;
-                if (!op.Features["Szef"] && Projekt.Prowadzacy.ID != op.ID) return 0;
+                if (!op.Features["Szef"] && Projekt.Prowadzacy?.ID != op.ID) return 0;
 
                 BudzetProjektuInfoWorker info = new BudzetProjektuInfoWorker(Cx);
                 info.BudzetProjektu = Projekt.BudzetPodstawowy;
@@ -223,7 +223,7 @@ namespace talsaDex
         private Currency PobierzRealizacje(string symbol, RodzajPozycjiBudzetu rodzaj)
         {
             Operator op = Projekt.Session.Login.Operator;
-            if (!op.Features["Szef"] && Projekt.Prowadzacy.ID != op.ID) return 0;
+            if (!op.Features["Szef"] && Projekt.Prowadzacy?.ID != op.ID) return 0;
             Currency zwrot = Currency.Zero;
 
             if (Projekt.BudzetPodstawowy != null)
@@ -257,13 +257,13 @@ namespace talsaDex
             return zwrot;
         }
         /// <summary>
-        /// Unlike PobierzRealizacje, parent items are not skipped here, so planned values on both a
-        /// parent and its child are both added.
+        /// Totals the planned amount of items whose symbol contains the given text, each item's own
+        /// amount only, so a parent's plan does not count its children a second time.
         /// </summary>
         private Currency PobierzPlan(string symbol, RodzajPozycjiBudzetu rodzaj)
         {
             Operator op = Projekt.Session.Login.Operator;
-            if (!op.Features["Szef"] && Projekt.Prowadzacy.ID != op.ID) return 0;
+            if (!op.Features["Szef"] && Projekt.Prowadzacy?.ID != op.ID) return 0;
 
             Currency zwrot = Currency.Zero;
 
@@ -277,11 +277,11 @@ namespace talsaDex
                         worker.PozycjaBudzProj = pozproj;
                         if (rodzaj == RodzajPozycjiBudzetu.Koszt)
                         {
-                            zwrot += worker.PlanKwotaKosztNarast;
+                            zwrot += worker.PlanKwotaKoszt;
                         }
                         else if (rodzaj == RodzajPozycjiBudzetu.Przychod)
                         {
-                            zwrot += worker.PlanKwotaPrzychodNarast;
+                            zwrot += worker.PlanKwotaPrzychod;
                         }
                     }
 

@@ -163,6 +163,25 @@ namespace talsaDex.Tests
         }
 
         [Fact]
+        public void B7_Plan_pozycji_z_podrzedna_liczony_raz()
+        {
+            var zm = ZadaniaModule.GetInstance(b.Session);
+            var kabel = new PozycjaBudzProj { BudzetProjektu = Poz(2005).BudzetProjektu, Nadrzedna = Poz(2005), Symbol = "MATERIAŁ.FAZA1.KABEL", RodzajPozycjiBudzetu = RodzajPozycjiBudzetu.Koszt };
+            zm.PozycjeBudzProj.AddRow(kabel);
+            zm.KwotyBudzProj.AddRow(new KwotaBudzProj { PozycjaBudzProj = kabel, RodzajKwotyBudzProj = RodzajKwotyBudzProj.Koszt, Kwota = 500m });
+            Assert.Equal(2500m, Kwota(Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker"), "KosztPlanMaterial"));
+        }
+
+        [Fact]
+        public void B7_Projekt_bez_prowadzacego_daje_zera_bez_Szef()
+        {
+            b.Login.Operator = b.Row<Operator>(3);
+            b.Row<Projekt>(2001).Prowadzacy = null;
+            var w = Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
+            Assert.Equal(new decimal[] { 0, 0, 0, 0 }, "KosztMaterial KosztPlanMaterial SprzedazFakturowana WynikPlan".Split(' ').Select(n => Kwota(w, n)));
+        }
+
+        [Fact]
         public void B8_Zatwierdzenie_PROT_z_pozycja_budzetu_dodaje_opisy_analityczne()
         {
             Dok(2070).Zatwierdz();
