@@ -409,8 +409,8 @@ namespace talsaDex
                         // amount.
                         DodajPozycje(Dokument, sum.Prac, (double)sum.PremiaIl, "PR.PREMIA", Percent.Zero, sum.Premia).Features["PremiaIds"] = sum.premIds.ToArray();
                     }
-                    t.CommitUI();
                 }
+                t.CommitUI();
             }
             foreach (Zadanie zad in processedZad)
             {

@@ -101,8 +101,12 @@ namespace talsaDex
 
             decimal bilansKosztow = wbudzet.PlanKwotaKoszt.Value - wbudzet.RealizacjaKwotaKoszt.Value;
             // Scales each employee's value so the sum meets the plan. Example: total 1000, plan
-            // 1500, realised 1200 gives balance 300 and factor 1.3. With no lines total is zero
-            // and the division throws.
+            // 1500, realised 1200 gives balance 300 and factor 1.3. With no lines (total zero)
+            // there is nothing to spread the balance over, and the document is left unchanged.
+            if (PracaTotal.total == 0)
+            {
+                return;
+            }
             decimal wspCorekt = (PracaTotal.total + bilansKosztow) / PracaTotal.total;
 
             Trace.WriteLine("Wartość rozliczeń"+PracaTotal.total+". Kwota do korekty: "+bilansKosztow+", współczynnik: "+wspCorekt, "Rozliczenie końcowe");
@@ -156,8 +160,9 @@ namespace talsaDex
             public Pracownik prac;
             public int ilGodzin;
             public decimal wartosc;
-            public static decimal total = 0;
-            public static decimal totalGodz = 0;
+            // One run's totals: each thread (each user's run) keeps its own.
+            [ThreadStatic] public static decimal total;
+            [ThreadStatic] public static decimal totalGodz;
             
             public PracaTotal(Pracownik p){
                 prac=p;

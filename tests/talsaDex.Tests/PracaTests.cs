@@ -239,6 +239,17 @@ namespace talsaDex.Tests
             Assert.False((bool)dok.Features["RozliczenieKońcowe"]);
         }
 
+        [Fact]
+        public void RozliczenieKoncowe_bez_linii_godzinowych_zostawia_dokument()
+        {
+            var serwis = b.Row<PozycjaBudzProj>(1025); // no ROZ lines
+            serwis.Features["TypRozliczenia"] = "zadaniowo";
+            var dok = b.Row<DokumentHandlowy>(1120); // empty ROZ/3
+            dok.Features["DokPozycjaBudżetu"] = serwis;
+            Assert.Empty(Dodane<PozycjaDokHandlowego>(() => b.Uruchom(dok, "Rozliczenie końcowe")));
+            Assert.False((bool)dok.Features["RozliczenieKońcowe"]);
+        }
+
         /// <summary>The host runs the registered action by its caption (as the first commit spells it).</summary>
         [Theory]
         [InlineData(1101, "Wprowadzona")]
