@@ -54,7 +54,7 @@ namespace talsaDex
                 // the name joins the same way with a space.
                 nowaPozycja.Symbol = Symbol+"."+Pozycja.Symbol;
                 nowaPozycja.Nazwa = Nazwa + " " + Pozycja.Nazwa;
-                nowaPozycja.RodzajPozycjiBudzetu = RodzajPozycjiBudzetu.RobociznaUslugi;
+                nowaPozycja.RodzajPozycjiBudzetu = Symbol == "ROBOCIZNA" ? RodzajPozycjiBudzetu.RobociznaUslugi : RodzajPozycjiBudzetu.Koszt;
 
                 ts.CommitUI();
 

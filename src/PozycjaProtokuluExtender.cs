@@ -127,6 +127,11 @@ namespace talsaDex
             {
                 if (this.PierwszyOpis == null)
                 {
+                    // A line without a budget item gets no description.
+                    if (PozcjaBudzetu == null)
+                    {
+                        return;
+                    }
                     // The row is added to the table before its fields are set.
                     ElemOpisuAnalitycznego oa = new ElementOpisuZrodla ( Pozycja );
                     KsiegaModule.GetInstance(Pozycja.Session).OpisAnalityczny.AddRow(oa);

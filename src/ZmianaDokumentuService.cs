@@ -49,10 +49,10 @@ namespace talsaDex
 							eoa = (ElemOpisuAnalitycznego)poz.OpisAnalityczny.CreateView().GetFirst();
 						}
 						// Budget and budget item are filled only if still empty, so values chosen
-						// by hand are kept.
+						// by hand are kept; without a project the budget is the budget item's own.
 						if ((eoa != null) && eoa.PozycjaBudzProj == null)
 						{
-							eoa.IBudzetProjektu = ((Projekt)((Row)args.Dokument).Features["DokProjekt"]).BudzetPodstawowy;
+							eoa.IBudzetProjektu = ((Projekt)((Row)args.Dokument).Features["DokProjekt"])?.BudzetPodstawowy ?? ((PozycjaBudzProj)((Row)args.Dokument).Features["DokPozycjaBudżetu"]).BudzetProjektu;
 							eoa.PozycjaBudzProj = (PozycjaBudzProj)((Row)args.Dokument).Features["DokPozycjaBudżetu"];
 						}
 

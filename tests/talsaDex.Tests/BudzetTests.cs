@@ -70,13 +70,13 @@ namespace talsaDex.Tests
         }
 
         [Fact]
-        public void B3_Dodaj_pozycje_kosztowe_dodaje_trzy_pozycje_robocizny_pod_pozycja()
+        public void B3_Dodaj_pozycje_kosztowe_dodaje_material_podwykonawcow_i_robocizne_pod_pozycja()
         {
             var faza = Poz(2009);
             b.Uruchom(faza, "Dodaj pozycje kosztowe");
             var nowe = faza.Podrzedne.Skip(2).ToList();
             Assert.Equal(new[] { "MATERIAŁ.FAZA2", "PODWYKONAWCY.FAZA2", "ROBOCIZNA.FAZA2" }, nowe.Select(x => x.Symbol));
-            Assert.All(nowe, x => Assert.Equal(RodzajPozycjiBudzetu.RobociznaUslugi, x.RodzajPozycjiBudzetu));
+            Assert.Equal(new[] { RodzajPozycjiBudzetu.Koszt, RodzajPozycjiBudzetu.Koszt, RodzajPozycjiBudzetu.RobociznaUslugi }, nowe.Select(x => x.RodzajPozycjiBudzetu));
         }
 
         [Fact]
@@ -140,6 +140,9 @@ namespace talsaDex.Tests
                 new[] { "PozycjaBudzetuPlan", "PozycjaBudzetuRealizacja", "PozycjaBudzetuRealizacjaWgPoprzednich", "PozycjaBudzetuWartSprzedazy" }.Select(n => Kwota(ext, n)));
             ext.GetType().GetProperty("PozycjaBudzetuWartSprzedazy").SetValue(ext, Currency.Zero);
             Assert.Empty(linia.OpisAnalityczny);
+            linia.Features["PozFazaProjektu"] = null; // a line without a budget item gets no description
+            ext.GetType().GetProperty("PozycjaBudzetuWartSprzedazy").SetValue(ext, (Currency)500m);
+            Assert.Equal((500m, 0), (linia.WartoscCy.Value, linia.OpisAnalityczny.Count));
         }
 
         [Fact]
@@ -188,6 +191,15 @@ namespace talsaDex.Tests
             var opis = b.Row<PozycjaDokHandlowego>(2071).OpisAnalityczny.Cast<ElemOpisuAnalitycznego>().Single();
             Assert.Equal((2002, 2006, 2000m, "SPRZEDAŻ.FAZA1"), (opis.IBudzetProjektu.ID, opis.PozycjaBudzProj.ID, opis.Kwota.Value, opis.Symbol));
             Assert.Empty(b.Row<PozycjaDokHandlowego>(2072).OpisAnalityczny); // net change 0
+        }
+
+        [Fact]
+        public void B8_Zatwierdzenie_bez_projektu_bierze_budzet_pozycji()
+        {
+            Dok(2070).Features["DokProjekt"] = null;
+            Dok(2070).Zatwierdz();
+            var opis = b.Row<PozycjaDokHandlowego>(2071).OpisAnalityczny.Cast<ElemOpisuAnalitycznego>().Single();
+            Assert.Equal((2002, 2006), (opis.IBudzetProjektu.ID, opis.PozycjaBudzProj.ID));
         }
 
         [Fact]
