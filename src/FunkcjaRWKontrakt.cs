@@ -59,10 +59,12 @@ namespace talsaDex
                     System.Diagnostics.Trace.WriteLine(" ." + item.Numer + tmp.Length, "Rw Zasaoby");
 
                     // When several RW documents are returned the last one wins. With none,
-                    // dokumentRW stays null and the loop below fails.
+                    // dokumentRW stays null and nothing is returned.
                     if (item.Definicja.Symbol == "RW")
                         dokumentRW = (DokumentHandlowy)item;
                 }
+                if (dokumentRW == null)
+                    return null;
 
                 foreach (PozycjaDokHandlowego item in dokumentRW.Pozycje)
                 {

@@ -72,8 +72,8 @@ namespace talsaDex
             using (ITransaction t = this.cx.Session.Logout(true))
             {
                 dok.Features["DokZlecenie"] = Zadanie;
-                // Fails if the project has no "Umowa" task.
-                dok.Opis.Add("Wg Umowy nr " + ((Zadanie)Zadanie.Projekt.Features["Umowa"]).Nazwa);
+                // Without an "Umowa" task on the project the contract number stays blank.
+                dok.Opis.Add("Wg Umowy nr " + ((Zadanie)Zadanie.Projekt.Features["Umowa"])?.Nazwa);
                 dok.Opis.Add("Zlec.Nr " + Zadanie.Nazwa);
                 dok.Opis.Add("Płatnik: Przykładowy Operator S.A. Oddz. w Mieście, 00-950 Miasto ul. Przykładowa 1");
                 dok.Opis.Add("ZAMÓWIENIE NP " );

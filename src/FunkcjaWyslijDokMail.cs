@@ -130,9 +130,8 @@ namespace talsaDex
         {
             using (ITransaction t = email.Session.Logout(true))
             {
-                // This assumes a trade document is in the context; without one the
-                // DokumentHandlowy getter returns null.
-                var zlecenie = (Zadanie)DokumentHandlowy.Features["DokZlecenie"];
+                // Without a trade document in the context there is no work order to copy from.
+                var zlecenie = (Zadanie)DokumentHandlowy?.Features["DokZlecenie"];
                 if(zlecenie != null)
                 {
                     if (!zlecenie.Attachments.IsEmpty)

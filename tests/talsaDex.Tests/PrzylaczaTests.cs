@@ -178,6 +178,15 @@ namespace talsaDex.Tests
             Assert.Equal((4, "Wg Umowy nr U/15/2025", "Zlec.Nr ZL/1/2025"), (opis.Length, opis[0], opis[1]));
         }
 
+        [Fact]
+        public void C7_faktura_gdy_projekt_nie_ma_umowy()
+        {
+            var z = Z(ZlA);
+            z.Projekt.Features["Umowa"] = null;
+            var dok = (DokumentHandlowy)b.Uruchom(z, "Twórz fakturę przyłącza");
+            Assert.Equal((z, "Wg Umowy nr ", 4), ((Zadanie)dok.Features["DokZlecenie"], dok.Opis.Text.Split('\n')[0], dok.Opis.Text.Split('\n').Length));
+        }
+
         [Theory]
         [InlineData(ZlA, true)]
         [InlineData(ZlAlvetix, false)] // done by ALVETIX
@@ -213,6 +222,8 @@ namespace talsaDex.Tests
         public void C9_przenies_zalaczniki_z_przylacza()
         {
             var mail = b.Row<WiadomoscEmail>(3060);
+            b.Akcja(mail, "Przenieś zał. z przyłącza").Invoke(); // no document in the Context: nothing to copy
+            Assert.Empty(new AttachmentSet(mail));
             b.Akcja(mail, "Przenieś zał. z przyłącza", new Row[] { b.Row<DokumentHandlowy>(3040) }).Invoke();
             Assert.Equal(Z(ZlA).Attachments.Select(a => (a.Name, Convert.ToBase64String(a.Data))), new AttachmentSet(mail).Select(a => (a.Name, Convert.ToBase64String(a.Data))));
         }
