@@ -95,7 +95,11 @@ namespace talsaDex.Wypozyczalnia
 
             using (ITransaction t = UrzadzenieUzyte.Session.Logout(true))
             {
-                ((HistoryFeature)UrzadzenieUzyte.Features["IloscZwrocona"])[Parms.DataZwrotu] = iloscmod;
+                HistoryFeature zwrocona = (HistoryFeature)UrzadzenieUzyte.Features["IloscZwrocona"];
+                zwrocona[Parms.DataZwrotu] = iloscmod;
+                // Each date holds the total returned by then, so a return dated before later
+                // returns is added to their totals too.
+                foreach (Date d in zwrocona.Dates) if (d > Parms.DataZwrotu) zwrocona[d] = (int)zwrocona[d] + Parms.Ilosc;
                 // The card number is written only when it is given, so an earlier number for that
                 // date is kept otherwise.
                 if (!string.IsNullOrEmpty(Parms.NumerKartoteki)) ((HistoryFeature)UrzadzenieUzyte.Features["ZwrNumerKartoteki"])[Parms.DataZwrotu] = Parms.NumerKartoteki;
@@ -103,10 +107,11 @@ namespace talsaDex.Wypozyczalnia
 
 
                 //ostatni zwrot?
-                UrzadzenieUzyte.Features["IloscDoZwrotu"] = (int)UrzadzenieUzyte.Features["Ilosc"] - iloscmod;
-                // Only Ilosc minus the amount for this date is compared, so returns made on other
-                // dates are not counted toward closing.
-                if ((int)UrzadzenieUzyte.Features["Ilosc"] - iloscmod == 0)
+                // What is due is Ilosc minus the total returned on the latest date; returning more
+                // than is due leaves nothing due.
+                int doZwrotu = Math.Max(0, (int)UrzadzenieUzyte.Features["Ilosc"] - (int)zwrocona[Date.MaxValue]);
+                UrzadzenieUzyte.Features["IloscDoZwrotu"] = doZwrotu;
+                if (doZwrotu == 0)
                 {
                     WypUrzadzenieUzyteWorker worker = new WypUrzadzenieUzyteWorker();
                     worker.UrzadzenieUzyte = UrzadzenieUzyte;

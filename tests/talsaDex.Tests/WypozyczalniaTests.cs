@@ -107,6 +107,16 @@ namespace talsaDex.Tests
         }
 
         [Fact]
+        public void D4_Zwrot_reszty_z_wczesniejsza_data_tez_zamyka_wypozyczenie()
+        {
+            var uu = b.Row<UrzadzenieUzyte>(4011);
+            b.Uruchom(uu, "Zwrot", ("Ilosc", "2"), ("DataZwrotu", "2026-11-22"));
+            b.Uruchom(uu, "Zwrot", ("DataZwrotu", "2026-11-21"));   // the 1 still due, entered later with its earlier date
+            Assert.Equal((0, "Zwrócony", "Zwrócony"), (F(uu, "IloscDoZwrotu"), uu.StanZadania.Nazwa, uu.Zadanie.StanZadania.Nazwa));
+            Assert.Equal(new[] { "2026-11-21 1", "2026-11-22 3" }, Worker<WypZadExtender>(uu.Zadanie).Zwroty.Select(z => z.Data + " " + z.Ilosc));
+        }
+
+        [Fact]
         public void D5_Pokaz_zadanie_po_zmianie_ilosci_i_stanu_uzytego_urzadzenia()
         {
             var uu = b.Row<UrzadzenieUzyte>(4029);
