@@ -29,7 +29,7 @@ namespace talsaDex.Wypozyczalnia
 		[Action("Zwrot", Mode = ActionMode.SingleSession, Target = ActionTarget.Row,    Icon = ActionIcon.ACCEPT)]
 		public void Zwroc()
 		{
-			// Any error during the return is swallowed, so the action then does nothing.
+			// An error during the return is passed on, so the user sees it.
 			try
 			{
 				UrzadzenieWypWorker wypzycz = new UrzadzenieWypWorker();
@@ -45,6 +45,7 @@ namespace talsaDex.Wypozyczalnia
 			}
 			catch
 			{
+				throw;
 			}
 		}
 

@@ -31,8 +31,8 @@ namespace talsaDex.Wypozyczalnia
         {
             try
             {
-                // Only the first used-device row of the task is returned; any exception in the
-                // return is swallowed, so a failed return gives no message.
+                // Only the first used-device row of the task is returned; an exception in the
+                // return is passed on, so a failed return is shown to the user.
                 UrzadzenieUzyte uu = (UrzadzenieUzyte)Wyp.UrzadzeniaUzyte.CreateView().GetFirst();
                 if (uu != null)
                 {
@@ -44,6 +44,7 @@ namespace talsaDex.Wypozyczalnia
             }
             catch
             { 
+                throw;
             }
             
 
