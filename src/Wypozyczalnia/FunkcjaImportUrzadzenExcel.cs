@@ -87,11 +87,11 @@ namespace talsaDex.Wypozyczalnia
                          break;
                      }
 
-                     // Group, subgroup, identifier and warehouse cells are cast and trimmed with
-                     // no null check, so an empty cell in those columns throws and stops the
-                     // import at that row.
+                     // Group and warehouse cells are cast and trimmed with no null check, so an
+                     // empty warehouse cell throws and stops the import at that row; an empty
+                     // subgroup or identifier cell reads as blank.
                      string gr = ((string)ws.Cells[i,2].Value).Trim();
-                     string podgr = ((string)ws.Cells[i,3].Value).Trim();
+                     string podgr = Convert.ToString(ws.Cells[i,3].Value).Trim();
                      DictionaryItem grupa = null;
                      DictionaryItem podgrupa = null;
 
@@ -164,7 +164,7 @@ namespace talsaDex.Wypozyczalnia
 
                      // Optional text columns fall back to an empty string so the features below
                      // are never set to null.
-                     string nrStary = (string)ws.Cells[i,1].Value;
+                     string nrStary = Convert.ToString(ws.Cells[i,1].Value);
                      if (string.IsNullOrEmpty(nrStary))
                      {
                          nrStary = "";
@@ -185,7 +185,8 @@ namespace talsaDex.Wypozyczalnia
                      }
 
 
-                     string ident = ((string)ws.Cells[i,9].Value).Trim();
+                     // A numeric identifier or old number is read as its digits.
+                     string ident = Convert.ToString(ws.Cells[i,9].Value).Trim();
 
 
                      // Numeric cells come from EPPlus as double and are truncated to int; a blank
@@ -245,9 +246,8 @@ namespace talsaDex.Wypozyczalnia
                              uu.Nazwa = podgr + " " + rodzaj;
 
                              
-                             // This line uses podgrupa.Path, so a row that has an identifier but
-                             // is missing its group or subgroup fails here.
-                             uu.Features["UrzGrupa"] = podgrupa.Path;
+                             // A row missing its group or subgroup gets no group.
+                             uu.Features["UrzGrupa"] = podgrupa?.Path ?? "";
                              uu.Features["NrStary"] = nrStary;
                              uu.Features["Rodzaj"] = rodzaj;
                              uu.Features["Producent"] = prod;

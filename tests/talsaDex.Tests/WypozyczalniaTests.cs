@@ -161,6 +161,21 @@ namespace talsaDex.Tests
             Assert.Equal(("", false, 4), ((string)nowe[1].Features["NrStary"], (bool)nowe[1].Features["WymagaPrzegladow"], F(nowe[1], "Ilosc")));
         }
 
+        [Theory]
+        [InlineData("S7", "  ", "Mierniki", "NEW-7", "NEW-7|S7|")]      // group blank: a device with no group
+        [InlineData("S7", "Pomiarowe", "  ", "NEW-7", "NEW-7|S7|")]    // subgroup blank
+        [InlineData("S7", "Pomiarowe", null, "NEW-7", "NEW-7|S7|")]    // subgroup cell empty
+        [InlineData("S7", "Pomiarowe", "Mierniki", null, null)]         // identifier cell empty: the row is skipped
+        [InlineData(77.0, "Pomiarowe", "Mierniki", 1234.0, "1234|77|Pomiarowe/Mierniki")]   // numeric numbers
+        public void D6_Dodaj_urzadzenia_wiersz_bez_grupy_identyfikatora_lub_z_liczbami(object nrStary, string gr, string podgr, object ident, string urzadzenie)
+        {
+            b.Uruchom(typeof(Urzadzenie), "Narzędzia/Dodaj urządzenia", ("Sciezka", Xlsx(
+                new object[] { nrStary, gr, podgr, "testowy", 1.0, 0.0, null, null, ident, null, null, "M1" },
+                new object[] { "S9", "Pomiarowe", "Mierniki", "testowy", 1.0, 0.0, null, null, "NEW-9", null, null, "M1" })));
+            Assert.Equal(new[] { urzadzenie, "NEW-9|S9|Pomiarowe/Mierniki" }.Where(s => s != null), b.Rows<Urzadzenie>()
+                .Where(u => (string)u.Features["Rodzaj"] == "testowy").Select(u => u.Identyfikator + "|" + u.Features["NrStary"] + "|" + u.Features["UrzGrupa"]));
+        }
+
         [Fact]
         public void D7_Import_wypozyczen_z_xlsx()
         {
