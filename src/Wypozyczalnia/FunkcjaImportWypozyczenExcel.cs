@@ -82,9 +82,9 @@ namespace talsaDex.Wypozyczalnia
                     ZadaniaModule zm = ZadaniaModule.GetInstance(Cx.Session);
                     Soneta.Business.App.Operator op = bs.Operators.ByName[  @"Nowak.Jan"  ];
 
-                    // Column 8 holds the device identifier; a row without one throws here and
-                    // stops the import.
-                    string TowarKod = ((string)sheet.Cells[row, 8].Value).Trim();
+                    // Column 8 holds the device identifier, text or a number; a row without one
+                    // throws here and stops the import.
+                    string TowarKod = sheet.Cells[row, 8].Value.ToString().Trim();
 
                     Urzadzenie urzadzenie = zm.Urzadzenia.WgIdent[TowarKod];
 
@@ -144,7 +144,7 @@ namespace talsaDex.Wypozyczalnia
 
                         string nrK = "";
                         if (sheet.Cells[row, 11].Value != null)
-                            nrK = (string)sheet.Cells[row, 11].Value;
+                            nrK = sheet.Cells[row, 11].Value.ToString();
 
                         // Column 1 is the task name, column 7 the quantity and column 6 the start
                         // date; these must be filled or parsing throws.

@@ -195,5 +195,15 @@ namespace talsaDex.Tests
                  ((Row)a.Features["WypPracownik"]).ID));
             Assert.Equal(("SPAW-01", 111, Date.MaxValue), (c.Urzadzenie.Identyfikator, ((Row)c.Features["WypPracownik"]).ID, c.DataDo));
         }
+
+        [Fact]
+        public void D7_Import_wypozyczen_z_liczbami_w_kodzie_urzadzenia_i_numerze_kartoteki()
+        {
+            b.Row<Urzadzenie>(4000).Identyfikator = "1234";
+            b.Uruchom(typeof(Zadanie), "Narzędzia/Import wypożyczeń", ("Sciezka", Xlsx(
+                new object[] { "Hala D", 1.0, null, null, null, "2026-11-03", 1.0, 1234.0, null, null, 101.0 })));
+            var z = b.Rows<Zadanie>().Single(r => r.Nazwa == "Hala D");
+            Assert.Equal(("1234", "101"), (z.Urzadzenie.Identyfikator, (string)z.Features["WypNrKartoteki"]));
+        }
     }
 }
