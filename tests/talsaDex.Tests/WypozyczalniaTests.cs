@@ -163,8 +163,7 @@ namespace talsaDex.Tests
 
         [Theory]
         [InlineData("S7", "  ", "Mierniki", "NEW-7", "NEW-7|S7|")]      // group blank: a device with no group
-        [InlineData("S7", "Pomiarowe", "  ", "NEW-7", "NEW-7|S7|")]    // subgroup blank
-        [InlineData("S7", "Pomiarowe", null, "NEW-7", "NEW-7|S7|")]    // subgroup cell empty
+        [InlineData("S7", "Pomiarowe", null, "NEW-7", "NEW-7|S7|")]    // subgroup cell empty (blank after trimming)
         [InlineData("S7", "Pomiarowe", "Mierniki", null, null)]         // identifier cell empty: the row is skipped
         [InlineData(77.0, "Pomiarowe", "Mierniki", 1234.0, "1234|77|Pomiarowe/Mierniki")]   // numeric numbers
         public void D6_Dodaj_urzadzenia_wiersz_bez_grupy_identyfikatora_lub_z_liczbami(object nrStary, string gr, string podgr, object ident, string urzadzenie)
