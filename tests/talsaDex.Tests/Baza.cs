@@ -23,6 +23,18 @@ namespace talsaDex.Tests
 
         public IEnumerable<T> Rows<T>() where T : Row => Login.Database.RowsOf(typeof(T)).Cast<T>();
 
+        /// <summary>The worker of that class registered for the row's type, made with the row (and an extra object) in the Context.</summary>
+        public object Worker(Row row, string name, object extra = null)
+        {
+            var cx = new Context(Session);
+            cx.Set(row);
+            cx.Set(extra);
+            return Host.CreateWorker(Host.WorkersFor(row.GetType()).Single(t => t.Name == name), cx);
+        }
+
+        /// <summary>A property of a worker, by name.</summary>
+        public static object P(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
+
         /// <summary>The action with that caption on the row (or, for a type, on its list), parameters set in order.</summary>
         public ActionCall Akcja(object row, string caption, params (string, string)[] pars) => Akcja(row, caption, new Row[0], pars);
 

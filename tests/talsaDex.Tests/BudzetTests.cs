@@ -14,6 +14,7 @@ using Soneta.Types;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 using Xunit;
+using static talsaDex.Tests.Baza;
 
 namespace talsaDex.Tests
 {
@@ -24,15 +25,7 @@ namespace talsaDex.Tests
     {
         readonly Baza b = new Baza();
 
-        static object P(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
         static decimal Kwota(object o, string name) => ((Currency)P(o, name)).Value;
-
-        object Worker(Row row, string name)
-        {
-            var cx = new Context(b.Session);
-            cx.Set(row);
-            return Host.CreateWorker(Host.WorkersFor(row.GetType()).Single(t => t.Name == name), cx);
-        }
 
         PozycjaBudzProj Poz(int id) => b.Row<PozycjaBudzProj>(id);
         DokumentHandlowy Dok(int id) => b.Row<DokumentHandlowy>(id);
@@ -92,7 +85,7 @@ namespace talsaDex.Tests
         public void B5_Extender_pozycji_karty_ZM_plan_i_zestawienie_materialow()
         {
             var faza = Poz(2003);
-            var w = (PozycjaBudzProjTalsaDexender)Worker(faza, nameof(PozycjaBudzProjTalsaDexender));
+            var w = (PozycjaBudzProjTalsaDexender)b.Worker(faza, nameof(PozycjaBudzProjTalsaDexender));
             Assert.Equal(new[] { 2040, 2041 }, w.KartyPracy.Cast<Row>().Select(r => r.ID));
             Assert.Equal(new[] { 2050, 2052 }, w.ZM.Cast<Row>().Select(r => r.ID));
             Assert.Equal((2052, 1500m), (w.OtwarteZM.ID, w.WartoscZM));
@@ -135,7 +128,7 @@ namespace talsaDex.Tests
         {
             var dok = (DokumentHandlowy)b.Uruchom(Poz(2006), "Protokół odbioru");
             var linia = (PozycjaDokHandlowego)dok.Pozycje.GetFirst();
-            var ext = Worker(linia, "PozycjaProtokuluExtender");
+            var ext = b.Worker(linia, "PozycjaProtokuluExtender");
             Assert.Equal(new[] { 10000m, 10000m, 1000m, 9000m },
                 new[] { "PozycjaBudzetuPlan", "PozycjaBudzetuRealizacja", "PozycjaBudzetuRealizacjaWgPoprzednich", "PozycjaBudzetuWartSprzedazy" }.Select(n => Kwota(ext, n)));
             ext.GetType().GetProperty("PozycjaBudzetuWartSprzedazy").SetValue(ext, Currency.Zero);
@@ -148,7 +141,7 @@ namespace talsaDex.Tests
         [Fact]
         public void B7_Budzet_projektu_dla_szefa()
         {
-            var w = Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
+            var w = b.Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
             var nazwy = "KosztRobocizna KosztPlanRobocizna KosztMaterial KosztPlanMaterial SprzedazOgolne SprzedazPlan SprzedazFakturowana WynikPlan WynikRealizacja KosztyGwarancji PrzylaczaKoszty PrzylaczaPrzychody";
             // invoiced: 1000 corrected by -200, the buffered 500 left out; connection revenue 1200 + sales 1000
             Assert.Equal(new decimal[] { 800, 4000, 750, 2000, 1000, 13000, 800, 5500, -550, 300, 700, 2200 }, nazwy.Split(' ').Select(n => Kwota(w, n)));
@@ -160,7 +153,7 @@ namespace talsaDex.Tests
         public void B7_Budzet_projektu_wg_operatora(int op, int material, int faktury, int przylacza)
         {
             b.Login.Operator = b.Row<Operator>(op);
-            var w = Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
+            var w = b.Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
             Assert.Equal(((decimal)material, (decimal)faktury, (decimal)przylacza, 300m),
                 (Kwota(w, "KosztMaterial"), Kwota(w, "SprzedazFakturowana"), Kwota(w, "PrzylaczaKoszty"), Kwota(w, "KosztyGwarancji")));
         }
@@ -172,7 +165,7 @@ namespace talsaDex.Tests
             var kabel = new PozycjaBudzProj { BudzetProjektu = Poz(2005).BudzetProjektu, Nadrzedna = Poz(2005), Symbol = "MATERIAŁ.FAZA1.KABEL", RodzajPozycjiBudzetu = RodzajPozycjiBudzetu.Koszt };
             zm.PozycjeBudzProj.AddRow(kabel);
             zm.KwotyBudzProj.AddRow(new KwotaBudzProj { PozycjaBudzProj = kabel, RodzajKwotyBudzProj = RodzajKwotyBudzProj.Koszt, Kwota = 500m });
-            Assert.Equal(2500m, Kwota(Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker"), "KosztPlanMaterial"));
+            Assert.Equal(2500m, Kwota(b.Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker"), "KosztPlanMaterial"));
         }
 
         [Fact]
@@ -180,7 +173,7 @@ namespace talsaDex.Tests
         {
             b.Login.Operator = b.Row<Operator>(3);
             b.Row<Projekt>(2001).Prowadzacy = null;
-            var w = Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
+            var w = b.Worker(b.Row<Projekt>(2001), "BudzetAlvetixWorker");
             Assert.Equal(new decimal[] { 0, 0, 0, 0 }, "KosztMaterial KosztPlanMaterial SprzedazFakturowana WynikPlan".Split(' ').Select(n => Kwota(w, n)));
         }
 

@@ -13,6 +13,7 @@ using Soneta.Types;
 using Soneta.Zadania;
 using Soneta.Zadania.Budzetowanie;
 using Xunit;
+using static talsaDex.Tests.Baza;
 
 namespace talsaDex.Tests
 {
@@ -30,14 +31,6 @@ namespace talsaDex.Tests
             return b.Rows<T>().Except(przed).ToList();
         }
 
-        /// <summary>The worker the host shows for the row, by its class name, and one of its properties.</summary>
-        object Worker(Row row, string nazwa)
-        {
-            var cx = new Context(b.Session);
-            cx.Set(row);
-            return Host.CreateWorker(Host.WorkersFor(row.GetType()).Single(t => t.Name == nazwa), cx);
-        }
-        static object P(object o, string nazwa) => o.GetType().GetProperty(nazwa).GetValue(o);
 
         static string Ids(PozycjaDokHandlowego p) => string.Join(",", (string[])p.Features["PracaIds"]) + string.Join(",", (string[])p.Features["PremiaIds"]);
 
@@ -148,7 +141,7 @@ namespace talsaDex.Tests
         [Fact]
         public void KartaPracy_pozycja_rozliczenia_i_wylaczenie_dodatku()
         {
-            var ext = Worker(Z(1101), "KartaPracyExtender");
+            var ext = b.Worker(Z(1101), "KartaPracyExtender");
             Assert.Same(b.Row<PozycjaDokHandlowego>(1107), P(ext, "PozycjaRozliczenia"));
             Assert.True((bool)P(ext, "editDodatekB"));
             ext.GetType().GetProperty("editDodatekB").SetValue(ext, false);
@@ -180,10 +173,10 @@ namespace talsaDex.Tests
             // Every settled card is linked to the document, so its form finds the line that holds it.
             Assert.All(new[] { 1050, 1053, 1056, 1060, 1061 }, id => Assert.Same(dok, Z(id).DokHanHan));
             Assert.Null(Z(1070).DokHanHan);
-            var linia = (PozycjaDokHandlowego)P(Worker(Z(1060), "KartaPracyExtender"), "PozycjaRozliczenia");
+            var linia = (PozycjaDokHandlowego)P(b.Worker(Z(1060), "KartaPracyExtender"), "PozycjaRozliczenia");
             Assert.Equal("PR.PRACA.DZIEN 1060,1061", linia.Towar.Kod + " " + Ids(linia));
-            var dojazd = (PozycjaDokHandlowego)P(Worker(Z(1053), "KartaPracyExtender"), "PozycjaRozliczenia");
-            Assert.Equal("PR.DOJAZD Dni: 4", dojazd.Towar.Kod + " " + ((PozycjaRozliczeniaWorker)Worker(dojazd, "PozycjaRozliczeniaWorker")).ZaDni);
+            var dojazd = (PozycjaDokHandlowego)P(b.Worker(Z(1053), "KartaPracyExtender"), "PozycjaRozliczenia");
+            Assert.Equal("PR.DOJAZD Dni: 4", dojazd.Towar.Kod + " " + ((PozycjaRozliczeniaWorker)b.Worker(dojazd, "PozycjaRozliczeniaWorker")).ZaDni);
             // Settled work is closed: cards "Rozliczona", counted bonuses "Rozliczony", so a second settlement finds nothing.
             Assert.All(new[] { 1050, 1053, 1056, 1060, 1061 }, id => Assert.Equal("Rozliczona", Z(id).StanZadania.Kod));
             Assert.Equal("Rozliczony Proponowany", Z(1080).StanZadania.Kod + " " + Z(1081).StanZadania.Kod);
@@ -269,9 +262,9 @@ namespace talsaDex.Tests
         public void PozycjaRozliczenia_karty_dni_i_ile_dni(int id, string karty, double ileDni, string zaDni)
         {
             var poz = b.Row<PozycjaDokHandlowego>(id);
-            var w = (PozycjaRozliczeniaWorker)Worker(poz, "PozycjaRozliczeniaWorker");
+            var w = (PozycjaRozliczeniaWorker)b.Worker(poz, "PozycjaRozliczeniaWorker");
             Assert.Equal(karty, string.Join(",", w.KartyPracy.Cast<Zadanie>().Select(z => z.ID)));
-            Assert.Equal(karty, string.Join(",", ((View)P(Worker(poz, "PozycjaDokHandlowegoNewOgolneExtender"), "KartyPracy")).Cast<Zadanie>().Select(z => z.ID)));
+            Assert.Equal(karty, string.Join(",", ((View)P(b.Worker(poz, "PozycjaDokHandlowegoNewOgolneExtender"), "KartyPracy")).Cast<Zadanie>().Select(z => z.ID)));
             Assert.Equal((decimal)ileDni, w.IleDni);
             Assert.Equal(zaDni, w.ZaDni);
         }

@@ -28,14 +28,7 @@ namespace talsaDex.Tests
         Zadanie Z(int id) => b.Row<Zadanie>(id);
 
         /// <summary>A property of a worker registered for the row's type, made with the row (and an extra object) in the Context.</summary>
-        object Worker(Row row, string worker, string prop, object extra = null)
-        {
-            var cx = new Context(b.Session);
-            cx.Set(row);
-            cx.Set(extra);
-            var w = Host.CreateWorker(Host.WorkersFor(row.GetType()).Single(t => t.Name == worker), cx);
-            return w.GetType().GetProperty(prop).GetValue(w);
-        }
+        object Worker(Row row, string worker, string prop, object extra = null) => Baza.P(b.Worker(row, worker, extra), prop);
 
         List<int> Widok(Context cx, string name, string pars) => Host.CreateView(cx, name,
             pars.Split('|', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p[1])))

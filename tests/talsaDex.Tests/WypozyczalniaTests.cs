@@ -20,12 +20,7 @@ namespace talsaDex.Tests
 
         static int F(Row r, string name) => (int)r.Features[name];
 
-        T Worker<T>(Row row)
-        {
-            var cx = new Context(b.Session);
-            cx.Set(row);
-            return (T)Host.CreateWorker(typeof(T), cx);
-        }
+        T Worker<T>(Row row) => (T)b.Worker(row, typeof(T).Name);
 
         /// <summary>An .xlsx whose first sheet has a header row and then these rows.</summary>
         static string Xlsx(params object[][] rows)
