@@ -70,7 +70,7 @@ namespace talsaDex
 
       var ll = new List<PozycjaBudzProj>();
       if (this.Budzet != null) {
-        foreach (var item in ((Soneta.Zadania.ZadaniaModule.BudzetProjektuRow)this.Budzet).PozycjeBudzProj)
+        foreach (var item in this.Budzet.PozycjeBudzProj)
         {
           if (item.Symbol.StartsWith("ROBO"))
           {

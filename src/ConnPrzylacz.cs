@@ -339,7 +339,7 @@ namespace talsaDex
 
         public static bool IsVisibleFunkcja(Zadanie Zadanie)
         {
-            return ((ZadaniaModule.ZadanieRow)Zadanie).Aktywny && Zadanie.Definicja.Symbol == PrzylaczaZleceniaCRMViewInfo.DEF_ZAD;
+            return Zadanie.Aktywny && Zadanie.Definicja.Symbol == PrzylaczaZleceniaCRMViewInfo.DEF_ZAD;
         }
     }
 }

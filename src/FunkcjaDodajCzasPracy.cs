@@ -93,7 +93,7 @@ namespace talsaDex
                     Soneta.Business.RowCondition rcmonth = new FieldCondition.Like("Symbol", Soneta.Types.Date.Today.Year.ToString().Substring(2, 2) + "%OCH");
 
 
-                    Soneta.Zadania.Budzetowanie.BudzetProjektu domyslny = (Soneta.Zadania.Budzetowanie.BudzetProjektu)((SubTable)zm.BudzetyProjektu.wgSymbol[rcmonth]).CreateView().GetFirst();
+                    Soneta.Zadania.Budzetowanie.BudzetProjektu domyslny = (Soneta.Zadania.Budzetowanie.BudzetProjektu)zm.BudzetyProjektu.wgSymbol[rcmonth].CreateView().GetFirst();
                     if(domyslny != null)
                     {
                         // Assigning Budzet clears FazaProjektu, so the phase must be chosen after
@@ -152,7 +152,7 @@ namespace talsaDex
 
              if (Budzet != null)
              {
-                 foreach (PozycjaBudzProj pz in ((ZadaniaModule.BudzetProjektuRow)Budzet).PozycjeBudzProj)
+                 foreach (PozycjaBudzProj pz in Budzet.PozycjeBudzProj)
                  {
                      // For "dojazd" only lines whose symbol contains "DOJAZD" are listed; for any
                      // other day type only those starting with "ROBOCIZNA".

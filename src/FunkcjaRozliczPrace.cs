@@ -154,7 +154,7 @@ namespace talsaDex
                 ZadaniaModule zm = ZadaniaModule.GetInstance(zad.Session);
                 zm.DokumentyCRM.AddRow(dc);
                 dc.Zadanie = zad;
-                dc.Dokument = dok as Soneta.Core.IDokumentCRM;
+                dc.Dokument = dok;
                 dc.RodzajDokCRM = RodzajDokCRM.Powiązany;
                 dc.Domyslny = true;
                 dc.KopiowanieDokCRM = KopiowanieDokCRM.NieKopiuj;
@@ -323,7 +323,7 @@ namespace talsaDex
                                 // working-day norm at 8 hours a day. Example: daily rate 2400 with
                                 // a norm of 20 days gives 2400 / 160 = 15 per hour. A norm of zero
                                 // would throw a division error here.
-                                decimal stawkaGodz = stawkaDzien / (decimal)(normaMiesieczna * 8); // 8 to ilosc godzin w pracy w jednym dniu
+                                decimal stawkaGodz = stawkaDzien / (normaMiesieczna * 8); // 8 to ilosc godzin w pracy w jednym dniu
                                 // The bucket rate is an overtime premium added on top of the base,
                                 // so 50% scales the value by 150%. Example: 15 per hour × 4 hours
                                 // × 150% = 90.
@@ -365,7 +365,7 @@ namespace talsaDex
                         else if ((string)sum.Prac.Features["Rozliczenie"] == "dzienne")
                         {
                             decimal stawkaDzien = (decimal)sum.Prac.Features["Stawka"];
-                            decimal stawkaGodz = stawkaDzien / (decimal)(normaMiesieczna * 8); // 8 to ilosc godzin w pracy w jednym dniu
+                            decimal stawkaGodz = stawkaDzien / (normaMiesieczna * 8); // 8 to ilosc godzin w pracy w jednym dniu
                             decimal cenaWalue;
                             cenaWalue = stawkaGodz * sum.GodzinySzkolenia;
                             double stu = sum.ListaDni.Count;
@@ -407,7 +407,7 @@ namespace talsaDex
                     {
                         // The quantity is the number of bonus tasks and the value is their summed
                         // amount.
-                        DodajPozycje(Dokument, sum.Prac, (double)sum.PremiaIl, "PR.PREMIA", Percent.Zero, sum.Premia).Features["PremiaIds"] = sum.premIds.ToArray();
+                        DodajPozycje(Dokument, sum.Prac, sum.PremiaIl, "PR.PREMIA", Percent.Zero, sum.Premia).Features["PremiaIds"] = sum.premIds.ToArray();
                     }
                 }
                 t.CommitUI();
@@ -685,7 +685,7 @@ namespace talsaDex
             ZadaniaModule zm = ZadaniaModule.GetInstance(ses);
             try
             {
-                RowCondition forProject = new FieldCondition.Equal("Seria", KodBudzetu) & new FieldCondition.Equal("Data.Year", (int)data.Year);
+                RowCondition forProject = new FieldCondition.Equal("Seria", KodBudzetu) & new FieldCondition.Equal("Data.Year", data.Year);
                 foreach (Projekt proj in zm.Projekty.NumerWgNumeruDokumentu[forProject])
                 {
                     if (proj.Seria == KodBudzetu && proj.Data.Year == data.Year)

@@ -44,7 +44,7 @@ namespace talsaDex
 
 
             BudzetProjektuUtworzWorker utw = new BudzetProjektuUtworzWorker();
-            ((BudzetProjektuAkcjeWorker)utw).Budzetowany = (Soneta.Core.IBudzetowany)Projekt;
+            utw.Budzetowany = Projekt;
             utw.UtworzBudzetProjektu();
 
             // Cost lines are copied only if creating the budget actually produced a base budget;
@@ -52,13 +52,13 @@ namespace talsaDex
             if (Projekt.BudzetPodstawowy != null)
             {
                 BudzetProjektuKopiujPozycjeWorker krk = new BudzetProjektuKopiujPozycjeWorker(Context);
-                krk.Cel = (Soneta.Core.IBudzetowany)Projekt;
+                krk.Cel = Projekt;
                 krk.Pars = new BudzetProjektuKopiujPozycjeWorker.Params(Context);
                 krk.Pars.KopiujWartosciPlanow = false;
 
                 ZadaniaModule zm = ZadaniaModule.GetInstance(Context.Session);
                 //PROJEKTY
-                krk.Pars.Zrodlo = (Soneta.Core.IBudzetowany)zm.Projekty[4]; //jakis inny budzet jako wzorzec
+                krk.Pars.Zrodlo = zm.Projekty[4]; //jakis inny budzet jako wzorzec
 
 
                 krk.KopiujPozycje();

@@ -87,7 +87,7 @@ namespace talsaDex
         {
             // Shown only for active "PRZY" tasks that have a subcontractor whose code is not
             // "ALVETIX".
-            return ((ZadaniaModule.ZadanieRow)Zadanie).Aktywny &&
+            return Zadanie.Aktywny &&
                 Zadanie.Definicja.Symbol == "PRZY" && Zadanie.Features["ZadWykonawca"]  != null
                 && ((Kontrahent)Zadanie.Features["ZadWykonawca"]).Kod !="ALVETIX";
         }

@@ -62,7 +62,7 @@ namespace talsaDex
 		public object GetListStan()
 		{
 			ZadaniaModule module = ZadaniaModule.GetInstance(this);
-			return ((Soneta.Zadania.ZadaniaModule.StanZadaniaTable)module.StanyZadania).WgDefinicja[((Soneta.Zadania.ZadaniaModule.DefZadaniaTable)module.DefZadan).WgSymbolu[DEF]];
+			return module.StanyZadania.WgDefinicja[module.DefZadan.WgSymbolu[DEF]];
 		}
 	}
 

@@ -53,10 +53,10 @@ namespace talsaDex
       var ModuleZadania = ZadaniaModule.GetInstance(pars.Context);
       // Throws or yields null if no task definition carries this symbol, so DEF must match an
       // existing definition.
-      DefZadania defZad = ((ZadaniaModule.DefZadaniaTable)ModuleZadania.DefZadan).WgSymbolu[DEF];
+      DefZadania defZad = ModuleZadania.DefZadan.WgSymbolu[DEF];
 
 
-      View tt = ((ZadaniaModule.ZadanieTable)ModuleZadania.Zadania).WgDefinicja[defZad].CreateView();
+      View tt = ModuleZadania.Zadania.WgDefinicja[defZad].CreateView();
 
       tt.Condition &= cond2;
 

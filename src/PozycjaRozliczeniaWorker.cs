@@ -56,7 +56,7 @@ namespace talsaDex
         {
             get
             {
-                decimal dni = (decimal)0;
+                decimal dni = 0;
                 if (Pozycja.Towar == null) return dni;
                 else if (Pozycja.Towar.Kod == "PR.PRACA.DZIEN")
                 {

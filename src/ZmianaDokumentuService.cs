@@ -28,10 +28,10 @@ namespace talsaDex
 			// has a budget item feature set; other changes pass through untouched.
 			if (args.NowyStan == StanDokumentuHandlowego.Zatwierdzony &&
 				(sym == "MASZYNY" || sym == "PROT" || sym == "RW" || sym == "KRW" || sym == "ROZ") &&
-				((Row)args.Dokument).Features["DokPozycjaBudżetu"] != null)
+				args.Dokument.Features["DokPozycjaBudżetu"] != null)
 			{
-				var ksiege = KsiegaModule.GetInstance(((Row)args.Dokument).Session);
-				foreach (PozycjaDokHandlowego poz in ((DokumentHandlowy)args.Dokument).Pozycje)
+				var ksiege = KsiegaModule.GetInstance(args.Dokument.Session);
+				foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje)
 				{
 					// Items with zero net change get no analytic entry.
 					if (poz.ZmianaNetto != 0)
@@ -52,8 +52,8 @@ namespace talsaDex
 						// by hand are kept; without a project the budget is the budget item's own.
 						if ((eoa != null) && eoa.PozycjaBudzProj == null)
 						{
-							eoa.IBudzetProjektu = ((Projekt)((Row)args.Dokument).Features["DokProjekt"])?.BudzetPodstawowy ?? ((PozycjaBudzProj)((Row)args.Dokument).Features["DokPozycjaBudżetu"]).BudzetProjektu;
-							eoa.PozycjaBudzProj = (PozycjaBudzProj)((Row)args.Dokument).Features["DokPozycjaBudżetu"];
+							eoa.IBudzetProjektu = ((Projekt)args.Dokument.Features["DokProjekt"])?.BudzetPodstawowy ?? ((PozycjaBudzProj)args.Dokument.Features["DokPozycjaBudżetu"]).BudzetProjektu;
+							eoa.PozycjaBudzProj = (PozycjaBudzProj)args.Dokument.Features["DokPozycjaBudżetu"];
 						}
 
 						// The amount always follows the item's current net change, even when the

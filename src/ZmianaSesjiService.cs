@@ -75,7 +75,7 @@ namespace talsaDex
 			// it false and the check ends.
 			try
 			{
-				kierownik = (bool)((Row)row.Session.Login.Operator).Features["Kierownik"];
+				kierownik = (bool)row.Session.Login.Operator.Features["Kierownik"];
 			}
 			catch
 			{

@@ -90,7 +90,7 @@ namespace talsaDex
 
             DefZadania def = zm.DefZadan.WgSymbolu[DEF];
 
-            View view = ((ZadaniaModule.ZadanieTable)zm.Zadania).WgDefinicja[def].CreateView();
+            View view = zm.Zadania.WgDefinicja[def].CreateView();
             view.Condition &= conditions;
 
 

@@ -158,7 +158,7 @@ namespace talsaDex.Wypozyczalnia
                 {
                     // Only tasks no longer active are counted, so a disposal still in progress
                     // leaves stock unchanged.
-                    if (!((ZadaniaModule.ZadanieRow)urzuzy.Zadanie).Aktywny)
+                    if (!urzuzy.Zadanie.Aktywny)
                         ilosc += (int)urzuzy.Features["Ilosc"];
                 }
                 return ilosc;
@@ -173,7 +173,7 @@ namespace talsaDex.Wypozyczalnia
                 foreach (UrzadzenieUzyte urzuzy in this.Przyjecia)
                 {
                     // Same rule as for disposals: a receipt counts only once its task is closed.
-                    if (!((ZadaniaModule.ZadanieRow)urzuzy.Zadanie).Aktywny)
+                    if (!urzuzy.Zadanie.Aktywny)
                         ilosc += (int)urzuzy.Features["Ilosc"];
                 }
                 return ilosc;
@@ -273,9 +273,9 @@ namespace talsaDex.Wypozyczalnia
                 wz.Ilosc =(int)Urzadzenie.Features["Ilosc"];
                 // Leaves the task in the last non-active state of the PU definition, so it counts
                 // at once in IloscPrzyjecia, which only sums closed tasks.
-                foreach (StanZadania stan in ((ZadaniaModule.DefZadaniaRow)wyp.Definicja).Stany)
+                foreach (StanZadania stan in wyp.Definicja.Stany)
                 {
-                    if(!((ZadaniaModule.StanZadaniaRow)stan).Aktywny)
+                    if(!stan.Aktywny)
                     {
                         wyp.StanZadania = stan;
                     }
