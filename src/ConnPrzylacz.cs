@@ -155,11 +155,8 @@ namespace talsaDex
         /// </summary>
         public static string GetTextForMonth(Zadanie Zad, YearMonth miesiac)
         {
-            string tekst = "";
-            int rok = (int)Zad.Features["PrzylaczeRok"];
             int id = GetMontId(Zad, miesiac);
-                tekst = (string)Zad.Features[@"PPI" + id];
-            return tekst;
+            return (string)Zad.Features[@"PPI" + id];
         }
         /// <summary>
         /// Counts months from January of the connection year, starting at 1. With year 2020, March

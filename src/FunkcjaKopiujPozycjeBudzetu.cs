@@ -93,7 +93,6 @@ public class FunkcjaKopiujPozycjeBudzetu
         {
             foreach (KwotaBudzProj kwota in org.KwotyBudzProj)
             {
-                var szt = kwota.Kwota;
                 var nowaKwota = new KwotaBudzProj(); 
                 moduł.KwotyBudzProj.AddRow(nowaKwota);
                 nowaKwota.RodzajKwotyBudzProj = kwota.RodzajKwotyBudzProj;

@@ -42,21 +42,18 @@ namespace talsaDex
 
             var rel = Dokument.Session.GetService(typeof(IRelacjeService)) as IRelacjeService;
             {
-                var r = rel;
-                var z = new[] { Dokument };
-                var y = "RW";
                 // Builds the child RW documents through the relations service. The callback picks
                 // the materials instead of asking the user.
-                var tmp = r.NowyPodrzednyIndywidualny(z, y, null, new HandlerSet
+                var dokumenty = rel.NowyPodrzednyIndywidualny(new[] { Dokument }, "RW", null, new HandlerSet
                       {
                           WybierzSurowceTechnologiiCallback = WybierzWszystkieSurowce
                       });
 
                 DokumentHandlowy dokumentRW = null;
 
-                foreach (var item in tmp)
+                foreach (var item in dokumenty)
                 {
-                    System.Diagnostics.Trace.WriteLine(" ." + item.Numer + tmp.Length, "Rw Zasaoby");
+                    System.Diagnostics.Trace.WriteLine(" ." + item.Numer + dokumenty.Length, "Rw Zasaoby");
 
                     // When several RW documents are returned the last one wins. With none,
                     // dokumentRW stays null and nothing is returned.

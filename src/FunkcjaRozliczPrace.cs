@@ -217,8 +217,6 @@ namespace talsaDex
         public static void RozliczPrace(DokumentHandlowy Dokument, RozliczPraceParams Parametry =null)
         {
             ZadaniaModule zm = ZadaniaModule.GetInstance(Dokument.Session);
-            HandelModule hm = HandelModule.GetInstance(Dokument.Session);
-            Soneta.Towary.TowaryModule tm = Soneta.Towary.TowaryModule.GetInstance(Dokument.Session);
             DefZadania kp = zm.DefZadan.WgSymbolu["KP"];
             DefZadania premia = zm.DefZadan.WgSymbolu["PREMIA"];
 
@@ -294,7 +292,6 @@ namespace talsaDex
             {
                 foreach (SumRozPrac sum in GodzinyPracownikow.Values)
                 {
-                    bool poz = false;
                     PozycjaDokHandlowego posKP = null;
                     if (sum.Godziny > 0m)
                     {
@@ -344,7 +341,6 @@ namespace talsaDex
                                 throw new Exception("Pracownik " + sum.Prac + " nie ma ustawionego sposobu rozliczania");
                             }
                             posKP.Features["PracaIds"] = stawka.zadIds.ToArray();
-                            poz = true;
                         }
                     }
                     if (sum.GodzinyDojazd > 0m)
@@ -354,7 +350,6 @@ namespace talsaDex
                         // set. Without the option, no value or price is given here.
                         posKP = DodajPozycje(Dokument, sum.Prac, (double)sum.GodzinyDojazd, "PR.DOJAZD", Percent.Hundred, 0m,wgStawkiPracownika);
                         posKP.Features["PracaIds"] = sum.zadIdsDojazd.ToArray();
-                        poz = true;
                     }
                     if (sum.GodzinySzkolenia > 0m)
                     {
@@ -661,8 +656,7 @@ namespace talsaDex
             // budget item is available. Unpriced lines are not charged to the budget.
             if (pozProj != null && pos.NettoCy != (Currency)0m)
             {
-                Soneta.Ksiega.ElemOpisuAnalitycznego opis = null;
-                opis = new Soneta.Ksiega.ElementOpisuZrodla(pos);
+                Soneta.Ksiega.ElemOpisuAnalitycznego opis = new Soneta.Ksiega.ElementOpisuZrodla(pos);
                 km.OpisAnalityczny.AddRow(opis);
                 opis.IBudzetProjektu = pozProj.BudzetProjektu;
                 opis.PozycjaBudzProj = pozProj;

@@ -129,8 +129,7 @@ namespace talsaDex
 
 
                     /// zapis do księgi
-                    Soneta.Ksiega.ElemOpisuAnalitycznego elemOpis = null;
-                    elemOpis = new Soneta.Ksiega.ElementOpisuZrodla(pos);
+                    Soneta.Ksiega.ElemOpisuAnalitycznego elemOpis = new Soneta.Ksiega.ElementOpisuZrodla(pos);
                     ksiegaModule.OpisAnalityczny.AddRow(elemOpis);
                     
                     elemOpis.IBudzetProjektu = bzpro.BudzetProjektu;

@@ -39,12 +39,8 @@ namespace talsaDex
 
         public static View KontraktyViewCreate(KontraktyParms pars)
         {
-            RowCondition condition = RowCondition.Empty;
-            RowCondition rcDef = RowCondition.Empty;
             ZadaniaModule zd = ZadaniaModule.GetInstance(pars.Context.Session);
             View view = zd.Projekty.CreateView();
-            // rcDef is empty, so combining it with the condition adds no restriction.
-            view.Condition &= rcDef;
 
             if (pars.Okres != FromTo.Empty)
             {

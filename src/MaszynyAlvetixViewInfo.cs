@@ -43,15 +43,9 @@ namespace talsaDex
         /// </summary>
         public static Soneta.Business.View ViewCreate(RozParams pars)
         {
-            RowCondition rowCondition = RowCondition.Empty;
-            RowCondition rowCondition1 = RowCondition.Empty;
-
             HandelModule hd = HandelModule.GetInstance(pars.Context);
             DefDokHandlowego defRoz = hd.DefDokHandlowych.WgSymbolu[DEF_ROZ];
             View rozlicz = hd.DokHandlowe.WgDefinicja[defRoz].CreateView();
-
-
-            rozlicz.Condition = rozlicz.Condition & rowCondition1;
 
             if (pars.Okres != FromTo.Empty)
             {

@@ -47,9 +47,6 @@ namespace talsaDex
     
     public static View PismaViewCreate(OfertyParams pars, string DEF)
     {
-      var cond1 = RowCondition.Empty;
-      var cond2 = RowCondition.Empty;
-
       var ModuleZadania = ZadaniaModule.GetInstance(pars.Context);
       // Throws or yields null if no task definition carries this symbol, so DEF must match an
       // existing definition.
@@ -57,8 +54,6 @@ namespace talsaDex
 
 
       View tt = ModuleZadania.Zadania.WgDefinicja[defZad].CreateView();
-
-      tt.Condition &= cond2;
 
 			// Empty period means no date filter; otherwise tasks whose DataOd falls within the
 			// period.

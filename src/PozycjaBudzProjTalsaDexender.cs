@@ -78,10 +78,8 @@ namespace talsaDex
             get
             {
                 decimal wartosc = 0 ;
-                var foreachTemp = this.ZM;
-                foreach (var cal in foreachTemp)                                   
-                {                    
-                    DokumentHandlowy d = (DokumentHandlowy)cal;                    
+                foreach (DokumentHandlowy d in this.ZM)
+                {
                     wartosc += d.Suma.Netto;
                 }
                 return wartosc;            

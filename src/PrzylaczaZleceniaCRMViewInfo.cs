@@ -52,13 +52,9 @@ namespace talsaDex
         /// </summary>
         public static Soneta.Business.View ViewCreate(PrzZlecParams pars, string DEF)
         {
-            RowCondition rowCondition = RowCondition.Empty;
-            RowCondition rowCondition1 = RowCondition.Empty;
-
             ZadaniaModule zad = ZadaniaModule.GetInstance(pars.Context);
             DefZadania defZlec = zad.DefZadan.WgSymbolu[DEF];
             View zlec = zad.Zadania.WgDefinicja[defZlec].CreateView();
-            zlec.Condition = zlec.Condition & rowCondition1;
 
 
             if (pars.Okres != FromTo.Empty)

@@ -48,8 +48,6 @@ namespace talsaDex
 
         public static View ViewCreate(PrzZlecParams pars, String DEF)
         {
-            RowCondition condition = RowCondition.Empty;
-            RowCondition rcDef = RowCondition.Empty;
             DefZadania def;
 
             ZadaniaModule m = ZadaniaModule.GetInstance(pars.Context);
@@ -57,7 +55,6 @@ namespace talsaDex
 
             SubTable przyklady = m.Zadania.WgDefinicja[def];
             View view = przyklady.CreateView();
-            view.Condition &= rcDef;
             // This filter is always applied, so the list holds only tasks whose Aktywny matches
             // pars.Aktywne.
             view.Condition &= new FieldCondition.Equal("Aktywny", pars.Aktywne);

@@ -79,12 +79,9 @@ namespace talsaDex
         }
         public static View ViewCreate(RozParams pars)
         {
-            RowCondition warOkre = RowCondition.Empty;
-
             HandelModule hm = HandelModule.GetInstance(pars.Context);
             DefDokHandlowego defDok = hm.DefDokHandlowych.WgSymbolu[DEF_ROZ];
             View v = hm.DokHandlowe.WgDefinicja[defDok].CreateView();
-            v.Condition &= warOkre;
 
             // An empty period disables the date filter; the default is the current month.
             if (pars.Okres != FromTo.Empty)

@@ -81,17 +81,12 @@ namespace talsaDex
         public static View PismaViewCreate(PismaParams pars, String DEF)
         {
 
-            RowCondition reportWhere = RowCondition.Empty;
-            RowCondition conditions = RowCondition.Empty;
-
-
             ZadaniaModule zm = ZadaniaModule.GetInstance(pars.Context);
 
 
             DefZadania def = zm.DefZadan.WgSymbolu[DEF];
 
             View view = zm.Zadania.WgDefinicja[def].CreateView();
-            view.Condition &= conditions;
 
 
             if (pars.Okres != FromTo.Empty)

@@ -70,7 +70,6 @@ namespace talsaDex.Wypozyczalnia
                 }
                 ExcelWorksheet sheet = package.Workbook.Worksheets[1];
                 int row = 2;
-                string sheetName = "";
                 BusinessModule bs = BusinessModule.GetInstance(Cx.Session);
 
                 // Reading stops at the first row whose column 2 is empty, or at row 5000.
