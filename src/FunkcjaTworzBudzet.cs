@@ -18,8 +18,8 @@ namespace talsaDex
         [Context]
         public Projekt Projekt
         {
-            get { return budzet; }
-            set { budzet = value; }
+            get { return projekt; }
+            set { projekt = value; }
         }
 
         [Action("Twórz budżet",
@@ -75,6 +75,6 @@ namespace talsaDex
             return (projekt.BudzetPodstawowy ==null);
         }
         private Context cx;
-        private Projekt budzet;
+        private Projekt projekt;
     }
 }

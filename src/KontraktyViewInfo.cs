@@ -15,10 +15,10 @@ namespace talsaDex
         public KontraktyViewInfo()
         {
             ResourceName = "Kontrakty";
-            InitContext += new ContextEventHandler(TowaryProdukcjaViewInfo_InitContext);
-            CreateView += new CreateViewEventHandler(PismoViewInfo_CreateView);
+            InitContext += new ContextEventHandler(KontraktyViewInfo_InitContext);
+            CreateView += new CreateViewEventHandler(KontraktyViewInfo_CreateView);
         }
-        void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+        void KontraktyViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // TryAdd keeps parameters already in the context, so filter values survive when the
             // view is recreated.
@@ -26,7 +26,7 @@ namespace talsaDex
         }
 
 
-        public static void PismoViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        public static void KontraktyViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
             KontraktyParms pars = (KontraktyParms)args.Context[typeof(KontraktyParms)];
 

@@ -18,15 +18,15 @@ namespace talsaDex
         public MaszynyAlvetixViewInfo()
         {
             this.ResourceName = @"MaszynyAlvetix";
-            this.InitContext += new ContextEventHandler(this.RozliczeniaAlvetixViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(this.RozliczeniaAlvetixViewInfo_CreateView);
+            this.InitContext += new ContextEventHandler(this.MaszynyAlvetixViewInfo_InitContext);
+            this.CreateView += new CreateViewEventHandler(this.MaszynyAlvetixViewInfo_CreateView);
         }
-        private void RozliczeniaAlvetixViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void MaszynyAlvetixViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // TryAdd keeps existing parameters, so filters persist across view rebuilds.
             args.Context.TryAdd<RozParams>(() => new RozParams(args.Context));
         }
-        private void RozliczeniaAlvetixViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        private void MaszynyAlvetixViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
             RozParams pars = (RozParams)args.Context[typeof(RozParams)];
             if (pars == null) return;
@@ -53,9 +53,8 @@ namespace talsaDex
             }
             if (pars.Projekt != null)
             {
-                // The test is on pars.Projekt, but the value compared comes from pars.budzet, so
-                // both must be set together.
-                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokProjekt.ID", pars.budzet.ID);
+                // pars.projekt is the field behind pars.Projekt.
+                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokProjekt.ID", pars.projekt.ID);
             }
             if (pars.FazaProjektu != null)
             {

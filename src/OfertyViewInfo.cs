@@ -20,24 +20,24 @@ namespace talsaDex
 		{
 			this.ResourceName = "OfertyAlvetix";
 
-			this.InitContext += new ContextEventHandler(this.TowaryProdukcjaViewInfo_InitContext);
-			this.CreateView += new CreateViewEventHandler(PismoViewInfo_CreateView);
+			this.InitContext += new ContextEventHandler(this.OfertyViewInfo_InitContext);
+			this.CreateView += new CreateViewEventHandler(OfertyViewInfo_CreateView);
 		}
-		private void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+		private void OfertyViewInfo_InitContext(object sender, ContextEventArgs args)
 		{
 			// TryAdd keeps an existing OfertyParams in the context, so filter values survive view
 			// refreshes.
 			args.Context.TryAdd(() => new OfertyParams(args.Context,DEF_ZAD));
 		}
 
-		public static void PismoViewInfo_CreateView(Object sender, CreateViewEventArgs args)
+		public static void OfertyViewInfo_CreateView(Object sender, CreateViewEventArgs args)
 		{
       var cpp = (OfertyParams)args.Context[typeof(OfertyParams)];
       // Without parameters in the context no view is created.
       if (cpp == null) 
 				return;
       
-      args.View = PismaViewCreate(cpp, DEF_ZAD);
+      args.View = OfertyViewCreate(cpp, DEF_ZAD);
 
       args.View.AllowNew = true;
       args.View.AllowEdit = true;
@@ -45,7 +45,7 @@ namespace talsaDex
 
     }
     
-    public static View PismaViewCreate(OfertyParams pars, string DEF)
+    public static View OfertyViewCreate(OfertyParams pars, string DEF)
     {
       var ModuleZadania = ZadaniaModule.GetInstance(pars.Context);
       // Throws or yields null if no task definition carries this symbol, so DEF must match an

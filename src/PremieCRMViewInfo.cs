@@ -15,10 +15,10 @@ namespace talsaDex
         public PremieCRMViewInfo()
         {
             ResourceName = "Premie";
-            this.InitContext += new ContextEventHandler(TowaryProdukcjaViewInfo_InitContext);
+            this.InitContext += new ContextEventHandler(PremieViewInfo_InitContext);
             this.CreateView += new CreateViewEventHandler(PremieViewInfo_CreateView);
         }
-        void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+        void PremieViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // Parameters are created once per context with the PREMIA definition symbol.
             args.Context.TryAdd<KpParams>(() => new KpParams(args.Context, DEF_ZAD));

@@ -118,11 +118,11 @@ namespace talsaDex
             System.Collections.ArrayList a = new System.Collections.ArrayList();
             if (tauron)
             {
-                RowCondition rowCondition1 = new FieldCondition.Equal("Kontrahent", CRMModule.GetInstance(this.Context.Session).Kontrahenci.WgKodu["TAURON DYSTR"]);
-                View proj = zad.Projekty.WgDefinicja[zad.DefProjektow.WgSymbolu["P"]][rowCondition1].CreateView();
+                RowCondition warunekKontrahenta = new FieldCondition.Equal("Kontrahent", CRMModule.GetInstance(this.Context.Session).Kontrahenci.WgKodu["TAURON DYSTR"]);
+                View proj = zad.Projekty.WgDefinicja[zad.DefProjektow.WgSymbolu["P"]][warunekKontrahenta].CreateView();
                 // The same contractor condition is also applied to the view's own Condition, not
                 // only to the indexed subset.
-                proj.Condition = proj.Condition & rowCondition1;
+                proj.Condition = proj.Condition & warunekKontrahenta;
                 foreach (Projekt p in proj)
                 {
                     a.Add(p);

@@ -22,16 +22,16 @@ namespace talsaDex
         public PrzylaczaZleceniaCRMViewInfo()
         {
             this.ResourceName = @"PrzylaczaZlecenia";
-            this.InitContext += new ContextEventHandler(this.TowaryProdukcjaViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(this.KartyPracyViewInfo_CreateView);
+            this.InitContext += new ContextEventHandler(this.PrzylaczaZleceniaViewInfo_InitContext);
+            this.CreateView += new CreateViewEventHandler(this.PrzylaczaZleceniaViewInfo_CreateView);
         }
-        private void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void PrzylaczaZleceniaViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // TryAdd keeps any existing parameters, so filters survive view refreshes within the
             // same context.
             args.Context.TryAdd<PrzZlecParams>(() => new PrzZlecParams(args.Context, DEF_ZAD));
         }
-        private void KartyPracyViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        private void PrzylaczaZleceniaViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
 
 

@@ -21,19 +21,19 @@ namespace talsaDex
         public PrzylaczaZleceniaPodwykonawcyCRMViewInfo()
         {
             ResourceName = "PrzylaczaZleceniaPodwykonawcy";
-            InitContext += new ContextEventHandler(TowaryProdukcjaViewInfo_InitContext);
-            CreateView += new CreateViewEventHandler(KartyPracyViewInfo_CreateView);
+            InitContext += new ContextEventHandler(PrzylaczaZleceniaPodwykonawcyViewInfo_InitContext);
+            CreateView += new CreateViewEventHandler(PrzylaczaZleceniaPodwykonawcyViewInfo_CreateView);
         }
 
   
-        void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+        void PrzylaczaZleceniaPodwykonawcyViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // The third argument is passed here as true when the parameters are created; it is
             // stored as the Aktywne filter.
             args.Context.TryAdd<PrzZlecParams>(() => new PrzZlecParams(args.Context, DEF_ZAD, true));
         }
 
-        void KartyPracyViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        void PrzylaczaZleceniaPodwykonawcyViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
             PrzZlecParams pars = (PrzZlecParams)args.Context[typeof(PrzZlecParams)];
             

@@ -120,7 +120,7 @@ namespace talsaDex
     {
         private const string Key = "Rozliczenia";
 
-        public Projekt budzet;
+        public Projekt projekt;
         private PozycjaBudzProj _faza;
         private FromTo _okres = FromTo.Month(Date.Today);
 
@@ -143,11 +143,11 @@ namespace talsaDex
         {
             get
             {
-                return budzet;
+                return projekt;
             }
             set
             {
-                budzet = value;
+                projekt = value;
                 OnChanged(EventArgs.Empty);
             }
         }

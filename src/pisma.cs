@@ -46,12 +46,12 @@ namespace talsaDex
         public DziennikWychodzacyViewInfo()
         {
             this.ResourceName = "PismaWychodzace";
-            this.InitContext += new ContextEventHandler(TowaryProdukcjaViewInfo_InitContext);
+            this.InitContext += new ContextEventHandler(PismoViewInfo_InitContext);
             
             this.CreateView += new CreateViewEventHandler(PismoViewInfo_CreateView);
         }
 
-        private void TowaryProdukcjaViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void PismoViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             // Adds the filter parameters only when the context lacks them, keeping filters the
             // user already set.
