@@ -69,7 +69,7 @@ namespace talsaDex
                     // Sick leave and holiday count as a full day whatever the hours are.
                     if (typ == "chorobowe" || typ == "urlop")
                     {
-                        dni += Decimal.One;
+                        dni += 1m;
                     }
                     else
                     {
@@ -78,12 +78,11 @@ namespace talsaDex
                         // example, cards of 3h, 8h and leave give 0.5 + 1 + 1 = 2.5.
                         if (godzin.TotalHours <= 4)
                         {
-                            // Scale 1 with mantissa 5 makes this 0.5.
-                            dni += new Decimal(5, 0, 0, false, 1);
+                            dni += 0.5m;
                         }
                         else
                         {
-                            dni += Decimal.One;
+                            dni += 1m;
                         }
                     }
                 }

@@ -165,8 +165,8 @@ namespace talsaDex
             }
         }
         /// <summary>
-        /// Offers as phases the budget items of the project's base budget whose kind has the value
-        /// 1 or whose symbol starts with ROBO; empty when no project is chosen.
+        /// Offers as phases the budget items of the project's base budget whose kind is
+        /// RobociznaUslugi or whose symbol starts with ROBO; empty when no project is chosen.
         /// </summary>
         public object GetListFazaProjektu()
         {
@@ -176,7 +176,7 @@ namespace talsaDex
             {
                 foreach (PozycjaBudzProj poz in Projekt.BudzetPodstawowy.PozycjeBudzProj)
                 {
-                    if (((int)poz.RodzajPozycjiBudzetu) == 1 || poz.Symbol.StartsWith("ROBO"))
+                    if (poz.RodzajPozycjiBudzetu == RodzajPozycjiBudzetu.RobociznaUslugi || poz.Symbol.StartsWith("ROBO"))
                         faznyProjektu.Add(poz);
                 }                
             }
