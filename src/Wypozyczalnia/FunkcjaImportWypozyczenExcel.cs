@@ -32,7 +32,7 @@ namespace talsaDex.Wypozyczalnia
             {
             }
 
-            [CaptionAttribute("Ścieżka pliku")]
+            [Caption("Ścieżka pliku")]
             [Priority(1)]
             public string Sciezka
             {
@@ -44,7 +44,7 @@ namespace talsaDex.Wypozyczalnia
         ImportDodatkiParms parms;
 
        
-        [ContextAttribute]
+        [Context]
         public Context Cx
         {
             get;
@@ -52,7 +52,7 @@ namespace talsaDex.Wypozyczalnia
         }
 
 
-        [ContextAttribute]
+        [Context]
         public ImportDodatkiParms Parms
         {
             get { return parms; }

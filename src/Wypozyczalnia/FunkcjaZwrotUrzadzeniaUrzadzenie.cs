@@ -12,13 +12,13 @@ namespace talsaDex.Wypozyczalnia
 	/// </summary>
 	public class FunkcjaZwrotUrzadzeniaUrzadzenie
 	{
-		[ContextAttribute]
+		[Context]
 		public Urzadzenie Urzadzenie
 		{
 			get;
 			set;
 		}
-		[ContextAttribute]
+		[Context]
 		public FunkcjaZwrotUrzadzenia.ZwrotUrzadzeniaParms Parms
 		{
 			get;
