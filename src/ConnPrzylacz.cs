@@ -17,7 +17,7 @@ using Soneta.Business.Db;
 [assembly: Worker(typeof(talsaDex.FunkcjaUstawUzytkownikaPrzylacza), typeof(Projekt))]
 [assembly: Worker(typeof(talsaDex.FunkcjaDodajAdnotacjeProjekt), typeof(Projekt))]
 [assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPracProjekt), typeof(Projekt))]
-[assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPrac2), typeof(Zadanie))]
+[assembly: Worker(typeof(talsaDex.FunkcjaDodajPostepPracZlecenia), typeof(Zadanie))]
 namespace talsaDex
 {
     public class FunkcjaUstawUzytkownikaPrzylacza
@@ -300,7 +300,7 @@ namespace talsaDex
     }
 
 
-    public class FunkcjaDodajPostepPrac2
+    public class FunkcjaDodajPostepPracZlecenia
     {
         Context cx;
         [Context]
