@@ -53,8 +53,7 @@ namespace talsaDex
             }
             if (pars.Projekt != null)
             {
-                // pars.projekt is the field behind pars.Projekt.
-                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokProjekt.ID", pars.projekt.ID);
+                rozlicz.Condition = rozlicz.Condition & new FieldCondition.Equal("Features.DokProjekt.ID", pars.Projekt.ID);
             }
             if (pars.FazaProjektu != null)
             {

@@ -31,7 +31,6 @@ namespace talsaDex.Tests
             return b.Rows<T>().Except(przed).ToList();
         }
 
-
         static string Ids(PozycjaDokHandlowego p) => string.Join(",", (string[])p.Features["PracaIds"]) + string.Join(",", (string[])p.Features["PremiaIds"]);
 
         /// <summary>Employee, product, quantity, value, rate, settled IDs and the analytic descriptions of a line.</summary>
